@@ -54,7 +54,7 @@ public partial class Category : System.Web.UI.Page
         {
             string[] arrDate = Regex.Split(Request.QueryString["date"].Trim(),"-");
             sql += " WHERE PostTime BETWEEN @StartPostTime AND @EndPostTime";
-            param[0] = OleHelper.MakeInParam("@StartPostTime", Request.QueryString["date"].Trim());
+            param[0] = OleHelper.MakeInParam("@StartPostTime", DateTime.Parse(Request.QueryString["date"].Trim()));
             if (arrDate.Length == 3)
             {
                 param[1] = OleHelper.MakeInParam("@EndPostTime", DateTime.Parse(Request.QueryString["date"].Trim()).AddDays(1));

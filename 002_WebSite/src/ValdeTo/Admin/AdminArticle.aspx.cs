@@ -142,7 +142,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 											OleHelper.MakeInParam("@ArticleContent",mblog.ReplaceShitWord(articlecontent.Value.Trim()) ),
 											OleHelper.MakeInParam("@CategoryId", Request.Form["categoryid"]),
 											OleHelper.MakeInParam("@Tags", Tags),
-											OleHelper.MakeInParam("@PostTime", time.ToString()),
+											OleHelper.MakeInParam("@PostTime", time),
 											OleHelper.MakeInParam("@IsTop",istop.Checked)                   
 										  };
 				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, param1);
@@ -190,7 +190,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 											OleHelper.MakeInParam("@ArticleContent",mblog.ReplaceShitWord(articlecontent.Value.Trim()) ),
 											OleHelper.MakeInParam("@CategoryId", Request.Form["categoryid"]),
 											OleHelper.MakeInParam("@Tags", Tags),
-											OleHelper.MakeInParam("@PostTime", time.ToString()),
+											OleHelper.MakeInParam("@PostTime", time),
 											OleHelper.MakeInParam("@IsTop",istop.Checked),
 											OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"])
 										};
