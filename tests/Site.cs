@@ -10,10 +10,10 @@ using Xunit;
 /// The site started with the README's command (start.sh) on a free port, in a fresh copy of the
 /// web root with its own database; a browser-like client (cookies kept, Referer sent) talks to it.
 /// </summary>
-public sealed class Site : IDisposable
+public class Site : IDisposable
 {
     static readonly string Repo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-    static readonly string[] Generated = { "bin", "mBlog.db", "Index.html", "Include", "Html", "UpFile" };
+    static readonly string[] Generated = { "bin", "App_Data/mBlog.db", "Index.html", "Include", "Html", "UpFile" };
 
     public readonly string Root = Path.Combine(Path.GetTempPath(), "mblog-" + Guid.NewGuid().ToString("N"));
     public readonly string Url;
@@ -23,7 +23,7 @@ public sealed class Site : IDisposable
 
     public Site()
     {
-        Copy(Path.Combine(Repo, "002_WebSite/src/mBlog.Web"), Root);
+        Copy(Path.Combine(Repo, "002_WebSite/src/mBlog.Web"), Root, Root);
         int port = FreePort();
         Url = "http://127.0.0.1:" + port + "/";
         server = Process.Start(new ProcessStartInfo(Path.Combine(Repo, "start.sh"), port + " " + Root)
@@ -64,22 +64,34 @@ public sealed class Site : IDisposable
     public string Post(string path, IDictionary<string, string> form, string referer = null) =>
         Send(HttpMethod.Post, path, form, referer).Content.ReadAsStringAsync().Result;
 
-    /// <summary>Posts the server form of the page back, as its submit button <paramref name="button"/> does.</summary>
-    public HttpResponseMessage Postback(string path, string button, IDictionary<string, string> fields = null)
+    /// <summary>Posts the server form of <paramref name="page"/> (or of the page as now fetched) back,
+    /// as its submit button <paramref name="button"/> (or a plain submit, when null) does.</summary>
+    public HttpResponseMessage Postback(string path, string button, IDictionary<string, string> fields = null, string page = null)
     {
-        string page = Get(path);
         var form = new Dictionary<string, string>();
-        foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+        foreach (Match m in Regex.Matches(page ?? Get(path), "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
             form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-        form[button] = "x";
+        if (button != null) form[button] = "x";
         foreach (var f in fields ?? new Dictionary<string, string>()) form[f.Key] = f.Value;
         return Send(HttpMethod.Post, path, form);
     }
 
+    public static Dictionary<string, string> Form(params string[] namesAndValues)
+    {
+        var form = new Dictionary<string, string>();
+        for (int i = 0; i < namesAndValues.Length; i += 2) form[namesAndValues[i]] = namesAndValues[i + 1];
+        return form;
+    }
+
+    public static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+
+    public string Login(string name, string password) =>
+        Post("Login.aspx?action=checklogin", Form("membername", name, "password", password), "Login.aspx");
+
     /// <summary>Runs SQL on the site's database and returns what sqlite3 prints.</summary>
     public string Sql(string sql)
     {
-        var p = Process.Start(new ProcessStartInfo("sqlite3", "\"" + Path.Combine(Root, "App_Data/mBlog.db") + "\"")
+        var p = Process.Start(new ProcessStartInfo("sqlite3", "-cmd \".timeout 10000\" \"" + Path.Combine(Root, "App_Data/mBlog.db") + "\"")
         { RedirectStandardInput = true, RedirectStandardOutput = true });
         p.StandardInput.Write(sql);
         p.StandardInput.Close();
@@ -95,15 +107,15 @@ public sealed class Site : IDisposable
         Directory.Delete(Root, true);
     }
 
-    static void Copy(string from, string to)
+    static void Copy(string from, string to, string root)
     {
         Directory.CreateDirectory(to);
         foreach (string path in Directory.GetFileSystemEntries(from))
         {
-            string name = Path.GetFileName(path);
-            if (Generated.Contains(name)) continue;
-            if (Directory.Exists(path)) Copy(path, Path.Combine(to, name));
-            else File.Copy(path, Path.Combine(to, name));
+            string target = Path.Combine(to, Path.GetFileName(path));
+            if (Generated.Contains(Path.GetRelativePath(root, target))) continue;
+            if (Directory.Exists(path)) Copy(path, target, root);
+            else File.Copy(path, target);
         }
     }
 

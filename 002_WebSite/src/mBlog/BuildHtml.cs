@@ -167,7 +167,7 @@ public class mblog
 
             if (nLastMonthDate != lastMonthDays)
             {
-                sb.Append("<li class=\"otherday\">" + nLastMonthDate + "</li>\n");
+                sb.Append("<li class=\"otherday\">" + (nLastMonthDate + 1) + "</li>\n");
                 nLastMonthDate++;
             }
             else
