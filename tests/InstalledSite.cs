@@ -10,19 +10,27 @@ public class InstalledSite : Site
 
     public InstalledSite()
     {
-        WebConfigBefore = File.ReadAllText(Path.Combine(Root, "web.config"));
-        string page = Get("Install.aspx");
-        Assert.Contains("第一步", page);
-        page = Step(page, "button1", null, "第二步");
-        page = Step(page, "button2", Form("membername", Master, "password", Password), "第三步");
-        // posted as a browser posts a textarea: CRLF line ends
-        string config = WebUtility.HtmlDecode(Regex.Match(page, "<textarea[^>]*>\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
-        page = Step(page, "button3", Form("webconfig", config.Replace("\r\n", "\n").Replace("\n", "\r\n")), "第四步");
-        // saving web.config restarts the application; Mono's runtime can fail on a request that comes in
-        // while the old one unloads, so go on after a pause, as a user who reads the page does
-        Thread.Sleep(5000);
-        Step(page, "button4", null, "安装完成");
-        HomeAfterInstall = Get("");
+        try
+        {
+            WebConfigBefore = File.ReadAllText(Path.Combine(Root, "web.config"));
+            string page = Get("Install.aspx");
+            Assert.Contains("第一步", page);
+            page = Step(page, "button1", null, "第二步");
+            page = Step(page, "button2", Form("membername", Master, "password", Password), "第三步");
+            // posted as a browser posts a textarea: CRLF line ends
+            string config = WebUtility.HtmlDecode(Regex.Match(page, "<textarea[^>]*>\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
+            page = Step(page, "button3", Form("webconfig", config.Replace("\r\n", "\n").Replace("\n", "\r\n")), "第四步");
+            // saving web.config restarts the application; Mono's runtime can fail on a request that comes in
+            // while the old one unloads, so go on after a pause, as a user who reads the page does
+            Thread.Sleep(5000);
+            Step(page, "button4", null, "安装完成");
+            HomeAfterInstall = Get("");
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     string Step(string page, string button, Dictionary<string, string> fields, string next)

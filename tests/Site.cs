@@ -36,7 +36,11 @@ public class Site : IDisposable
         for (int i = 0; ; i++)
         {
             try { if (Get("Rss.aspx").Contains("<rss")) break; } catch (HttpRequestException) { }
-            if (i > 300 || server.HasExited) throw new Exception("the site did not start");
+            if (i > 300 || server.HasExited)
+            {
+                Dispose();
+                throw new Exception("the site did not start");
+            }
             Thread.Sleep(500);
         }
     }

@@ -122,7 +122,7 @@ public partial class Reg : System.Web.UI.Page
 		Response.Cookies["mBlog"]["Url"] = Request.Form["url"].Trim();
 		Response.Cookies["mBlog"]["Email"] = Request.Form["email"].Trim();
 		Response.Cookies["mBlog"]["QQ"] = Request.Form["qq"].Trim();
-		Response.Cookies["mBlog"]["IsMaster"] = "0";
+		Response.Cookies["mBlog"]["IsMaster"] = "False";
 
 		Response.Write(Js.Alert("注册成功！", "location.href=\"/" + mblog.BlogFolder + "\";"));
 		Response.End();
