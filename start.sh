@@ -12,6 +12,7 @@ dotnet build mBlog.csproj -nologo -v q -o "$ROOT/bin"
 [ -f "$ROOT/App_Data/mBlog.db" ] || sqlite3 "$ROOT/App_Data/mBlog.db" < "$ROOT/App_Data/mBlog.sql"
 
 RUN=$(mktemp -d)
+chmod 755 "$RUN"
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
 pid $RUN/nginx.pid;

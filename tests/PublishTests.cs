@@ -39,7 +39,7 @@ public class PublishTests : IClassFixture<InstalledSite>
     public void AdminPagesSendAnyoneButTheMasterToLogin()
     {
         site.NewBrowser();
-        foreach (string page in AdminPages.Take(5))
+        foreach (string page in AdminPages)
         {
             var answer = site.Send(HttpMethod.Get, "Admin/" + page + ".aspx");
             Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);

@@ -55,11 +55,13 @@ public class Site : IDisposable
     /// <summary>The value of the browser's mBlog cookie, or null.</summary>
     public string Cookie() => cookies.GetCookies(new Uri(Url))["mBlog"]?.Value;
 
-    public HttpResponseMessage Send(HttpMethod method, string path, IDictionary<string, string> form = null, string referer = null)
+    public HttpResponseMessage Send(HttpMethod method, string path, IDictionary<string, string> form = null, string referer = null) =>
+        Send(method, path, form == null ? null : new FormUrlEncodedContent(form), referer);
+
+    public HttpResponseMessage Send(HttpMethod method, string path, HttpContent content, string referer = null)
     {
-        var request = new HttpRequestMessage(method, path);
+        var request = new HttpRequestMessage(method, path) { Content = content };
         if (referer != null) request.Headers.Referrer = new Uri(new Uri(Url), referer);
-        if (form != null) request.Content = new FormUrlEncodedContent(form);
         return http.SendAsync(request).GetAwaiter().GetResult();
     }
 
@@ -72,13 +74,16 @@ public class Site : IDisposable
     /// as its submit button <paramref name="button"/> (or a plain submit, when null) does.</summary>
     public HttpResponseMessage Postback(string path, string button, IDictionary<string, string> fields = null, string page = null)
     {
-        var form = new Dictionary<string, string>();
-        foreach (Match m in Regex.Matches(page ?? Get(path), "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
-            form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+        var form = Hidden(page ?? Get(path));
         if (button != null) form[button] = "x";
         foreach (var f in fields ?? new Dictionary<string, string>()) form[f.Key] = f.Value;
         return Send(HttpMethod.Post, path, form);
     }
+
+    /// <summary>The hidden fields (__VIEWSTATE, __EVENTVALIDATION, ...) of a server form.</summary>
+    public static Dictionary<string, string> Hidden(string page) =>
+        Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"")
+            .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
 
     public static Dictionary<string, string> Form(params string[] namesAndValues)
     {
