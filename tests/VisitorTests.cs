@@ -72,7 +72,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
         string march = site.Get("Ajax.aspx?date=2025-03-01");
         Assert.Contains("calendar('2025-03',1)", march);
         Assert.Contains("<li><a href=\"/Category.aspx?date=2025-03-7\">7</a></li>", march);
-        Assert.Contains("<li class=\"otherday\">23</li>", march);
+        Assert.Contains("<li class=\"otherday\">28</li>\n<li>1</li>", march);
         Assert.DoesNotContain("Category.aspx?date=", site.Get("Ajax.aspx?date=2025-04-01"));
     }
 
