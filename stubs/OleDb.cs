@@ -16,13 +16,11 @@ namespace System.Data.OleDb
         {
         }
 
+        // Jet binds by position: the name is not kept
         public OleDbParameter(string name, object value)
         {
-            ParameterName = name;
             Value = value;
         }
-
-        public string ParameterName { get; set; }
 
         public object Value { get; set; }
     }
