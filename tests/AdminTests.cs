@@ -15,14 +15,12 @@ public class AdminTests : IClassFixture<InstalledSite>
         site.LoginAsMaster();
     }
 
-    string Article(string title) => site.AddArticle(title, site.AddCategory("For " + title, 20));
-
     int Count(string sql) => int.Parse(site.Sql(sql));
 
     [Fact]
     public void CommentsAreListedNewestFirstViewedAndDeleted()
     {
-        string id = Article("Much discussed");
+        string id = site.AddArticleInNewCategory("Much discussed");
         string url = site.Sql("SELECT Url FROM mBlog_Article WHERE ArticleId=" + id + ";");
         site.NewBrowser();
         var form = Site.Form("membername", "talker", "password", "", "url", "http://t.example", "email", "t@t.example", "qq", "54321", "commentcontent", "");
@@ -107,7 +105,7 @@ public class AdminTests : IClassFixture<InstalledSite>
     [Fact]
     public void TrackbacksShowTheirExcerptAndAreDeletedWithTheirCounts()
     {
-        string article = Article("Referenced");
+        string article = site.AddArticleInNewCategory("Referenced");
         site.Get("TrackBack.aspx?id=" + article + "&blog_name=other&url=http://other.example/a&title=About&excerpt=");
         site.Sql("UPDATE mBlog_TrackBack SET PostIp='elsewhere';");
         site.Get("TrackBack.aspx?id=" + article + "&blog_name=third&url=http://third.example/b&title=Quoted&excerpt=some+words");
@@ -167,7 +165,7 @@ public class AdminTests : IClassFixture<InstalledSite>
     [Fact]
     public void CountsAreShownSetAndRecounted()
     {
-        string article = Article("Recounted");
+        string article = site.AddArticleInNewCategory("Recounted");
         site.Sql("UPDATE mBlog_Count SET ArticleCount=99,CommentCount=99,GuestBookCount=99,TrackBackCount=99;" +
                  "UPDATE mBlog_Article SET CommentCount=5,TrackBackCount=5 WHERE ArticleId=" + article + ";" +
                  "UPDATE mBlog_Category SET ArticleCount=9 WHERE CategoryId=(SELECT CategoryId FROM mBlog_Article WHERE ArticleId=" + article + ");");

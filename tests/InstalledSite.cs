@@ -69,6 +69,8 @@ public class InstalledSite : Site
         return Sql("SELECT MAX(ArticleId) FROM mBlog_Article;");
     }
 
+    public string AddArticleInNewCategory(string title, string tags = "") => AddArticle(title, AddCategory("For " + title, 10), tags);
+
     /// <summary>The article's page, as the site serves it from the HtmlFolder.</summary>
     public string ArticlePage(string articleId) => Get("Html/" + Sql("SELECT Url FROM mBlog_Article WHERE ArticleId=" + articleId + ";"));
 

@@ -92,6 +92,14 @@ public class Site : IDisposable
         return form;
     }
 
+    /// <summary>A copy of <paramref name="defaults"/> with the fields named here set anew.</summary>
+    public static Dictionary<string, string> Form(Dictionary<string, string> defaults, params string[] namesAndValues)
+    {
+        var form = new Dictionary<string, string>(defaults);
+        foreach (var f in Form(namesAndValues)) form[f.Key] = f.Value;
+        return form;
+    }
+
     public static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
     public string Login(string name, string password) =>

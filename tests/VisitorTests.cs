@@ -14,21 +14,18 @@ public class VisitorTests : IClassFixture<InstalledSite>
         site.LoginAsMaster();
     }
 
-    string Article(string title, string tags = "") => site.AddArticle(title, site.AddCategory("For " + title, 10), tags);
-
     string ArticlePath(string id) => "Html/" + site.Sql("SELECT Url FROM mBlog_Article WHERE ArticleId=" + id + ";");
 
     HttpResponseMessage Comment(string id, params string[] fields)
     {
-        var form = Site.Form("membername", "", "password", "", "url", "", "email", "", "qq", "", "commentcontent", "a comment");
-        foreach (var f in Site.Form(fields)) form[f.Key] = f.Value;
+        var form = Site.Form(Site.Form("membername", "", "password", "", "url", "", "email", "", "qq", "", "commentcontent", "a comment"), fields);
         return site.Send(HttpMethod.Post, "Post.aspx?action=comment&id=" + id, form, ArticlePath(id));
     }
 
     [Fact]
     public void ArticlePageCountsAHitAndShowsItsCommentsOldestFirst()
     {
-        string id = Article("Counted");
+        string id = site.AddArticleInNewCategory("Counted");
         Assert.Contains("var articleId = \"" + id + "\"", site.Get(ArticlePath(id)));
         Assert.Contains("src=\"/Script/mBlog.js\"", site.Get(ArticlePath(id)));
         Assert.Equal(" | 评论：0 | 浏览：1 | 引用：0|||<li>暂无评论！</li>", site.Get("Ajax.aspx?articleid=" + id));
@@ -44,7 +41,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
     [Fact]
     public void ListCountsComeInTheHomePagesOrderAndCountTodaysHits()
     {
-        string older = Article("Listed older"), newer = Article("Listed newer");
+        string older = site.AddArticleInNewCategory("Listed older"), newer = site.AddArticleInNewCategory("Listed newer");
         site.Sql("UPDATE mBlog_Article SET PostTime='2020-01-01 00:00:00' WHERE ArticleId=" + older + ";UPDATE mBlog_Article SET CommentCount=7 WHERE ArticleId=" + newer + ";");
         int today = int.Parse(site.Sql("SELECT TodayHits FROM mBlog_Count;"));
         Assert.Equal(" | 评论：7 | 浏览：0 | 引用：0||| | 评论：0 | 浏览：0 | 引用：0", site.Get("Ajax.aspx?allarticleid=" + older + "," + newer));
@@ -67,7 +64,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
     [Fact]
     public void CalendarOfAnotherMonthLinksTheDaysWithArticles()
     {
-        string id = Article("In March");
+        string id = site.AddArticleInNewCategory("In March");
         site.Sql("UPDATE mBlog_Article SET PostTime='2025-03-07 12:00:00' WHERE ArticleId=" + id + ";");
         string march = site.Get("Ajax.aspx?date=2025-03-01");
         Assert.Contains("calendar('2025-03',1)", march);
@@ -98,7 +95,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
     [Fact]
     public void CommentsArePostedByGuestsMembersAndTheMasterAndEveryCheckAnswers()
     {
-        string id = Article("Commented");
+        string id = site.AddArticleInNewCategory("Commented");
         site.NewBrowser();
         Assert.Contains("评论内容1-1000字内", Site.Text(Comment(id, "membername", "guest", "commentcontent", "")));
         Assert.Contains("评论内容1-1000字内", Site.Text(Comment(id, "membername", "guest", "commentcontent", new string('x', 1001))));
@@ -149,12 +146,8 @@ public class VisitorTests : IClassFixture<InstalledSite>
     [Fact]
     public void LinksAreAppliedForWithEveryFieldCheckedAndShown()
     {
-        Func<string[], string> apply = fields =>
-        {
-            var form = Site.Form("webname", "Friend", "url", "http://friend.example", "logo", "http://friend.example/l.gif", "webinfo", "info", "master", "owner");
-            foreach (var f in Site.Form(fields)) form[f.Key] = f.Value;
-            return site.Post("Link.aspx?action=post", form, "Link.aspx");
-        };
+        var link = Site.Form("webname", "Friend", "url", "http://friend.example", "logo", "http://friend.example/l.gif", "webinfo", "info", "master", "owner");
+        Func<string[], string> apply = fields => site.Post("Link.aspx?action=post", Site.Form(link, fields), "Link.aspx");
         Assert.Contains("网站1-20字内！", apply(new[] { "webname", "" }));
         Assert.Contains("网址1-255字内！", apply(new[] { "url", "" }));
         Assert.Contains("网址格式不正确！", apply(new[] { "url", "friend" }));
@@ -172,12 +165,8 @@ public class VisitorTests : IClassFixture<InstalledSite>
     public void RegisterChecksEveryFieldSignsTheMemberInAndLogoutEndsIt()
     {
         site.NewBrowser();
-        Func<string[], string> reg = fields =>
-        {
-            var form = Site.Form("membername", "newbie", "password", "abc123", "repassword", "abc123", "url", "", "email", "", "qq", "");
-            foreach (var f in Site.Form(fields)) form[f.Key] = f.Value;
-            return site.Post("Reg.aspx?action=reg", form, "Reg.aspx");
-        };
+        var member = Site.Form("membername", "newbie", "password", "abc123", "repassword", "abc123", "url", "", "email", "", "qq", "");
+        Func<string[], string> reg = fields => site.Post("Reg.aspx?action=reg", Site.Form(member, fields), "Reg.aspx");
         Assert.Contains("昵称或密码不能为空！", reg(new[] { "password", "" }));
         Assert.Contains("密码重复不相同！", reg(new[] { "repassword", "abc124" }));
         Assert.Contains("昵称只能是中文、英文、数字和下划线！", reg(new[] { "membername", "--" }));
@@ -215,8 +204,8 @@ public class VisitorTests : IClassFixture<InstalledSite>
     [Fact]
     public void TagsPageListsEveryTagWithItsCount()
     {
-        Article("Tagged one", "shared solo");
-        Article("Tagged two", "shared");
+        site.AddArticleInNewCategory("Tagged one", "shared solo");
+        site.AddArticleInNewCategory("Tagged two", "shared");
         string tags = site.Get("Tags.aspx");
         Assert.Contains("<a href=\"Category.aspx?tag=shared\" title=\"shared\">shared</a>\r\n [2]", tags);
         Assert.Contains("<a href=\"Category.aspx?tag=solo\" title=\"solo\">solo</a>\r\n [1]", tags);
