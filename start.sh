@@ -15,6 +15,7 @@ RUN=$(mktemp -d)
 chmod 755 "$RUN"
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
+user $(id -un) $(id -gn);
 pid $RUN/nginx.pid;
 error_log $RUN/error.log;
 events {}

@@ -90,6 +90,11 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Contains("var allarticleId = \"" + ids[10] + "," + ids[9] + "\"", site.Get("Category.aspx?date=2025-06"));
         Assert.Contains("Category.aspx?id=" + cat + "&page=2\">2</a>", site.Get("Category.aspx?id=" + cat));
         Assert.Contains("参数错误！", site.Get("Category.aspx"));
+        // a pinned older article is listed first, and the counts the script asks for in the page's order are its own
+        site.Sql("UPDATE mBlog_Article SET IsTop=-1,CommentCount=5 WHERE ArticleId=" + ids[0] + ";");
+        string listed = Regex.Match(site.Get("Category.aspx?id=" + cat), "allarticleId = \"([\\d,]+)\"").Groups[1].Value;
+        Assert.StartsWith(ids[0] + "," + ids[10] + ": | 评论：5 | 浏览：0 | 引用：0||| | 评论：0 |",
+            string.Join(",", listed.Split(',').Take(2)) + ":" + site.Get("Ajax.aspx?allarticleid=" + listed));
     }
 
     [Fact]

@@ -74,7 +74,7 @@ public partial class Category : System.Web.UI.Page
             Response.Write(Js.Alert("参数错误！","location.href=\"/"+mblog.BlogFolder+"\";"));
             Response.End();
         }
-        sql += " ORDER BY PostTime DESC";
+        sql += " ORDER BY IsTop,PostTime DESC";
 
         DataSet ds = OleHelper.ExecuteDataSet(mblog.ConnStr, CommandType.Text, sql, param);
         int recordCount = ds.Tables[0].Rows.Count;
