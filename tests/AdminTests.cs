@@ -23,7 +23,7 @@ public class AdminTests : IClassFixture<InstalledSite>
         string id = site.AddArticleInNewCategory("Much discussed");
         string url = site.Sql("SELECT Url FROM mBlog_Article WHERE ArticleId=" + id + ";");
         site.NewBrowser();
-        var form = Site.Form("membername", "talker", "password", "", "url", "http://t.example", "email", "t@t.example", "qq", "54321", "commentcontent", "");
+        var form = Site.Form("membername", "talker", "password", "", "url", "http://t.example/?a=1&b=2", "email", "t@t.example", "qq", "54321", "commentcontent", "");
         for (int i = 1; i <= 13; i++)
         {
             form["commentcontent"] = "remark " + i;
@@ -37,7 +37,7 @@ public class AdminTests : IClassFixture<InstalledSite>
         Assert.DoesNotContain(">remark 1<", list);
         Assert.Contains(">remark 1<", site.Get("Admin/AdminComment.aspx?page=2"));
         Assert.Contains("href=\"../Html/" + url + "#" + newest + "\"", list);
-        Assert.Matches("id=\"postmember" + newest + "\" style=\"display: none;\">\\s*<li>昵称：talker</li>\\s*<li>网址：<a href=\"http://t.example\">.*\\s*<li>邮件：t@t.example</li>\\s*<li>ＱＱ：54321</li>", list);
+        Assert.Matches("id=\"postmember" + newest + "\" style=\"display: none;\">\\s*<li>昵称：talker</li>\\s*<li>网址：<a href=\"http://t.example/\\?a=1&amp;b=2\">.*\\s*<li>邮件：t@t.example</li>\\s*<li>ＱＱ：54321</li>", list);
 
         int blog = Count("SELECT CommentCount FROM mBlog_Count;");
         site.Postback("Admin/AdminComment.aspx?action=del&id=" + newest + "&articleid=" + id, "del");
@@ -78,9 +78,10 @@ public class AdminTests : IClassFixture<InstalledSite>
         string edit = "Admin/AdminLink.aspx?action=edit&id=" + id;
         string page = site.Get(edit);
         Assert.Contains("value=\"old info\"", page);
-        site.Postback(edit, "edit", Site.Form("webname", "New name", "url", "http://new.example", "logo", "http://new.example/l.png",
-            "webinfo", "new info", "master", "keeper", "islogo", "on"), page);
-        Assert.Contains("alt=\"网站：New name\r\n介绍：new info\r\n站长：keeper\" src=\"http://new.example/l.png\"", site.Get("Link.aspx"));
+        site.Postback(edit, "edit", Site.Form("webname", "New name", "url", "http://new.example/?a=1&b=2", "logo", "http://new.example/l.png",
+            "webinfo", "new \"info\"", "master", "keeper", "islogo", "on"), page);
+        Assert.Contains("alt=\"网站：New name\r\n介绍：new &quot;info&quot;\r\n站长：keeper\" src=\"http://new.example/l.png\"", site.Get("Link.aspx"));
+        Assert.Contains("<a href=\"http://new.example/?a=1&amp;b=2\" target=\"_blank\">New name</a>", site.Get("Admin/AdminLink.aspx"));
 
         site.Postback("Admin/AdminLink.aspx?action=del&id=" + id, "del");
         Assert.DoesNotContain("New name", site.Get("Link.aspx"));
@@ -90,11 +91,11 @@ public class AdminTests : IClassFixture<InstalledSite>
     public void GuestbookEntriesShowTheirPosterAndAreDeleted()
     {
         site.NewBrowser();
-        site.Send(HttpMethod.Post, "Post.aspx?action=guestbook", Site.Form("membername", "visitor", "password", "", "url", "http://v.example",
+        site.Send(HttpMethod.Post, "Post.aspx?action=guestbook", Site.Form("membername", "visitor", "password", "", "url", "http://v.example/?a=1&b=2",
             "email", "v@v.example", "qq", "", "guestbookcontent", "a visit"), "GuestBook.aspx");
         site.LoginAsMaster();
         string id = site.Sql("SELECT MAX(GuestBookId) FROM mBlog_GuestBook;");
-        Assert.Matches(">a visit</a>[\\s\\S]*id=\"postmember" + id + "\" style=\"display: none;\">\\s*<li>昵称：visitor</li>\\s*<li>网址：<a href=\"http://v.example\">", site.Get("Admin/AdminGuestBook.aspx"));
+        Assert.Matches(">a visit</a>[\\s\\S]*id=\"postmember" + id + "\" style=\"display: none;\">\\s*<li>昵称：visitor</li>\\s*<li>网址：<a href=\"http://v.example/\\?a=1&amp;b=2\">", site.Get("Admin/AdminGuestBook.aspx"));
 
         int count = Count("SELECT GuestBookCount FROM mBlog_Count;");
         site.Postback("Admin/AdminGuestBook.aspx?action=del&id=" + id, "del");
@@ -108,11 +109,12 @@ public class AdminTests : IClassFixture<InstalledSite>
         string article = site.AddArticleInNewCategory("Referenced");
         site.Get("TrackBack.aspx?id=" + article + "&blog_name=other&url=http://other.example/a&title=About&excerpt=");
         site.Sql("UPDATE mBlog_TrackBack SET PostIp='elsewhere';");
-        site.Get("TrackBack.aspx?id=" + article + "&blog_name=third&url=http://third.example/b&title=Quoted&excerpt=some+words");
+        site.Get("TrackBack.aspx?id=" + article + "&blog_name=third&url=http://third.example/b&title=Quoted+%26+more&excerpt=some+words");
         string id = site.Sql("SELECT TrackBackId FROM mBlog_TrackBack WHERE Title='About';");
         string list = site.Get("Admin/AdminTrackBack.aspx");
         Assert.Contains("<h3 id=\"excerpt" + id + "\" style=\"display: none;\">日志摘要：<br />暂无摘要！</h3>", list);
         Assert.Contains("日志摘要：<br />some words</h3>", list);
+        Assert.Contains(">Quoted &amp; more</a>", list);
 
         int blog = Count("SELECT TrackBackCount FROM mBlog_Count;");
         site.Postback("Admin/AdminTrackBack.aspx?action=del&id=" + id + "&articleid=" + article, "del");
@@ -156,6 +158,7 @@ public class AdminTests : IClassFixture<InstalledSite>
     public void UploadsOfAnotherTypeTooLargeOrTwiceAreRefused()
     {
         Assert.Contains("文件类型.exe不允许！", Upload("tool.exe", new byte[10]));
+        Assert.Contains("文件类型.gifv不允许！", Upload("clip.gifv", new byte[10]));
         Assert.Contains("文件大小超出范允许的范围！", Upload("big.txt", new byte[1024 * 1024 + 1]));
         Assert.Equal("saved", Upload("twice.txt", new byte[10]));
         Assert.Contains("文件已存在！", Upload("twice.txt", new byte[10]));

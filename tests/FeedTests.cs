@@ -38,5 +38,8 @@ public class FeedTests : IClassFixture<Site>
         Assert.Contains("Your character is bad.", again);
         Assert.Contains("Request data is bad.", site.Get("TrackBack.aspx?id=1&blog_name=b&title=t"));
         Assert.Equal("1", site.Sql("SELECT COUNT(*) FROM mBlog_TrackBack;"));
+        // a ping as the standard sends it: a form post
+        Assert.Contains("<error>0</error>", site.Post("TrackBack.aspx?id=2", Site.Form("blog_name", "p", "url", "http://p.example/", "title", "posted")));
+        Assert.Equal("2|p|posted", site.Sql("SELECT ArticleId,BlogName,Title FROM mBlog_TrackBack WHERE Url='http://p.example/';"));
     }
 }

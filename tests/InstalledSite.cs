@@ -6,7 +6,7 @@ using Xunit;
 public class InstalledSite : Site
 {
     public const string Master = "boss", Password = "secret1";
-    public readonly string WebConfigBefore, HomeAfterInstall;
+    public readonly string WebConfigBefore, HomeAfterInstall, Step3Page;
 
     public InstalledSite()
     {
@@ -16,7 +16,7 @@ public class InstalledSite : Site
             string page = Get("Install.aspx");
             Assert.Contains("第一步", page);
             page = Step(page, "button1", null, "第二步");
-            page = Step(page, "button2", Form("membername", Master, "password", Password), "第三步");
+            page = Step3Page = Step(page, "button2", Form("membername", Master, "password", Password), "第三步");
             // posted as a browser posts a textarea: CRLF line ends
             string config = WebUtility.HtmlDecode(Regex.Match(page, "<textarea[^>]*>\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
             page = Step(page, "button3", Form("webconfig", config.Replace("\r\n", "\n").Replace("\n", "\r\n")), "第四步");

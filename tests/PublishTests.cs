@@ -22,6 +22,15 @@ public class PublishTests : IClassFixture<InstalledSite>
             site.Sql("SELECT Password,IsMaster FROM mBlog_Member WHERE MemberName='" + InstalledSite.Master + "';"));
         Assert.Equal(site.WebConfigBefore, File.ReadAllText(Path.Combine(site.Root, "web.config")));
         Assert.Contains("暂无日志！", site.HomeAfterInstall);
+
+        // once installed, another visitor can neither add a master nor save web.config with a step 3 page
+        site.NewBrowser();
+        string page = Site.Text(site.Postback("Install.aspx", "button1"));
+        Assert.Contains("博客已经安装！", Site.Text(site.Postback("Install.aspx", "button2", Site.Form("membername", "second", "password", "pw"), page)));
+        Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM mBlog_Member WHERE MemberName='second';"));
+        string config = site.WebConfigBefore.Replace("\"mBlog\"", "\"Other\"");
+        Assert.Contains("博客已经安装！", Site.Text(site.Postback("Install.aspx", "button3", Site.Form("webconfig", config), site.Step3Page)));
+        Assert.Equal(site.WebConfigBefore, File.ReadAllText(Path.Combine(site.Root, "web.config")));
     }
 
     [Fact]
@@ -38,12 +47,16 @@ public class PublishTests : IClassFixture<InstalledSite>
     [Fact]
     public void AdminPagesSendAnyoneButTheMasterToLogin()
     {
-        site.NewBrowser();
-        foreach (string page in AdminPages)
+        foreach (string cookie in new[] { null, "MemberId=1&MemberName=boss&IsMaster=True" })
         {
-            var answer = site.Send(HttpMethod.Get, "Admin/" + page + ".aspx");
-            Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
-            Assert.Equal("/Login.aspx", answer.Headers.Location.OriginalString);
+            site.NewBrowser();
+            if (cookie != null) site.SetCookie(cookie);
+            foreach (string page in AdminPages)
+            {
+                var answer = site.Send(HttpMethod.Get, "Admin/" + page + ".aspx");
+                Assert.Equal(HttpStatusCode.Redirect, answer.StatusCode);
+                Assert.Equal("/Login.aspx", answer.Headers.Location.OriginalString);
+            }
         }
     }
 
@@ -62,6 +75,8 @@ public class PublishTests : IClassFixture<InstalledSite>
         Assert.Contains("排序只为数字！", Site.Text(site.Postback("Admin/AdminCategory.aspx", null, Site.Form("categoryname", "Bad", "sort", "x"))));
 
         string edit = "Admin/AdminCategory.aspx?action=edit&id=" + z;
+        site.Postback(edit, null, Site.Form("categoryname", "Zeta \"2\"", "sort", "92"));
+        Assert.Contains("value=\"Zeta &quot;2&quot;\"", site.Get(edit));
         site.Postback(edit, null, Site.Form("categoryname", "Zeta2", "sort", "92"));
         string list = site.Get("Admin/AdminCategory.aspx");
         Assert.True(list.IndexOf(">Ypsilon<") < list.IndexOf(">Zeta2<") && list.IndexOf(">Ypsilon<") > 0, list);
@@ -78,14 +93,14 @@ public class PublishTests : IClassFixture<InstalledSite>
     public void ArticlesGetTheirPagesAndTheRebuiltHomePageShowsThemPinnedFirst()
     {
         string news = site.AddCategory("News", 1), misc = site.AddCategory("Misc", 2);
-        string pinned = site.AddArticle("Pinned one", news, "alpha beta", top: true,
-            trackback: site.Url + "TrackBack.aspx?id=1&blog_name=self&url=http://self.example/");
+        string pinned = site.AddArticle("Pinned one", news, "alpha beta", top: true, trackback: site.Url + "TrackBack.aspx?id=1");
+        // the ping is a form post that names the new article's page, answered before the admin goes on
+        Assert.Equal("mBlog|" + (site.Url + "Html/" + site.Sql("SELECT Url FROM mBlog_Article WHERE ArticleId=" + pinned + ";")).ToLower(),
+            site.Sql("SELECT BlogName,Url FROM mBlog_TrackBack WHERE Title='Pinned one';"));
         site.Sql("UPDATE mBlog_Article SET PostTime='2026-01-15 10:00:00' WHERE ArticleId=" + pinned + ";");
         site.AddArticle("Plain two", news, "beta gamma");
         site.AddArticle("Plain three", misc);
-        // the ping is sent and not waited for: its row comes when the site has taken it
-        for (int i = 0; i < 50 && site.Sql("SELECT COUNT(*) FROM mBlog_TrackBack WHERE BlogName='self';") != "1"; i++) Thread.Sleep(200);
-        Assert.Equal("1", site.Sql("SELECT COUNT(*) FROM mBlog_TrackBack WHERE BlogName='self';"));
+        Assert.Contains("?page=1&amp;title=&quot;x&quot;\">", site.Get("Admin/AdminArticle.aspx?page=2&title=%22x%22"));
 
         string page = site.ArticlePage(pinned);
         Assert.Contains("<h3>[置顶] Pinned one</h3>", page);

@@ -55,6 +55,9 @@ public class Site : IDisposable
     /// <summary>The value of the browser's mBlog cookie, or null.</summary>
     public string Cookie() => cookies.GetCookies(new Uri(Url))["mBlog"]?.Value;
 
+    /// <summary>Gives the browser an mBlog cookie of its own making.</summary>
+    public void SetCookie(string value) => cookies.SetCookies(new Uri(Url), "mBlog=" + value);
+
     public HttpResponseMessage Send(HttpMethod method, string path, IDictionary<string, string> form = null, string referer = null) =>
         Send(method, path, form == null ? null : new FormUrlEncodedContent(form), referer);
 

@@ -29,6 +29,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Contains("var articleId = \"" + id + "\"", site.Get(ArticlePath(id)));
         Assert.Contains("src=\"/Script/mBlog.js\"", site.Get(ArticlePath(id)));
         Assert.Equal(" | 评论：0 | 浏览：1 | 引用：0|||<li>暂无评论！</li>", site.Get("Ajax.aspx?articleid=" + id));
+        Assert.Equal("|||<li>暂无评论！</li>", site.Get("Ajax.aspx?articleid=99999"));
 
         Comment(id, "membername", "early", "commentcontent", "first words");
         site.Sql("UPDATE mBlog_Comment SET PostTime='2026-01-01 00:00:00' WHERE MemberName='early';");
@@ -88,7 +89,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Equal(new[] { "Filtered 3" }, titles("date=2025-5-3"));
         Assert.Equal(new[] { "Filtered 11", "Filtered 10" }, titles("date=2025-06"));
         Assert.Contains("var allarticleId = \"" + ids[10] + "," + ids[9] + "\"", site.Get("Category.aspx?date=2025-06"));
-        Assert.Contains("Category.aspx?id=" + cat + "&page=2\">2</a>", site.Get("Category.aspx?id=" + cat));
+        Assert.Contains("Category.aspx?id=" + cat + "&amp;page=2\">2</a>", site.Get("Category.aspx?id=" + cat));
         Assert.Contains("参数错误！", site.Get("Category.aspx"));
         // a pinned older article is listed first, and the counts the script asks for in the page's order are its own
         site.Sql("UPDATE mBlog_Article SET IsTop=-1,CommentCount=5 WHERE ArticleId=" + ids[0] + ";");
@@ -114,11 +115,17 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Contains("用户已被注册！", Site.Text(Comment(id, "membername", InstalledSite.Master)));
         Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM mBlog_Comment WHERE ArticleId=" + id + ";"));
 
-        var guest = Comment(id, "membername", "guest", "commentcontent", "<script>x</script> shit", "url", "http://g.example", "qq", "12345");
+        Assert.Contains("网址格式不正确！", Site.Text(Comment(id, "membername", "guest", "url", "my site http://g.example")));
+        var guest = Comment(id, "membername", "guest", "commentcontent", "<script>x</script> shit", "url", "http://g.example/?a=1&b=2", "qq", "12345");
         Assert.Equal("/" + ArticlePath(id), guest.Headers.Location.OriginalString);
         Assert.Contains("&lt;script&gt;x&lt;/script&gt; ****", site.Get("Ajax.aspx?articleid=" + id));
+        Assert.Contains("<a href=\"http://g.example/?a=1&amp;b=2\"", site.Get("Ajax.aspx?articleid=" + id));
         Assert.Contains("（游客）", site.Get("Ajax.aspx?articleid=" + id));
 
+        // a cookie made by the visitor does not make them the member it names
+        site.SetCookie("MemberId=1&MemberName=" + InstalledSite.Master + "&IsMaster=True");
+        Assert.Contains("用户已被注册！", Site.Text(Comment(id, "membername", InstalledSite.Master)));
+        site.NewBrowser();
         Comment(id, "membername", InstalledSite.Master, "password", InstalledSite.Password, "commentcontent", "from the master");
         Assert.Contains("IsMaster=True", site.Cookie());
         Comment(id, "commentcontent", "as a logged-in member");
@@ -142,7 +149,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
         }
         Assert.Equal((count + 13).ToString(), site.Sql("SELECT GuestBookCount FROM mBlog_Count;"));
         string first = site.Get("GuestBook.aspx");
-        Assert.Contains("<b>bold</b> <a href=http://u.example target=_blank>http://u.example</a> <div class=quote>said</div>", first);
+        Assert.Contains("<b>bold</b> <a href=\"http://u.example\" target=_blank>http://u.example</a> <div class=quote>said</div>", first);
         Assert.True(first.IndexOf("<b>bold</b>") < first.IndexOf("entry 12") && first.IndexOf("entry 2<") > 0, first);
         Assert.DoesNotContain("entry 1<", first);
         Assert.Contains("entry 1<", site.Get("GuestBook.aspx?page=2"));
@@ -156,7 +163,7 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Contains("网站1-20字内！", apply(new[] { "webname", "" }));
         Assert.Contains("网址1-255字内！", apply(new[] { "url", "" }));
         Assert.Contains("网址格式不正确！", apply(new[] { "url", "friend" }));
-        Assert.Contains("图标1-255字内！", apply(new[] { "logo", "" }));
+        Assert.Contains("图标255字内！", apply(new[] { "logo", "http://friend.example/" + new string('l', 240) }));
         Assert.Contains("图标格式不正确！", apply(new[] { "logo", "logo" }));
         Assert.Contains("介绍50字内！", apply(new[] { "webinfo", new string('i', 51) }));
         Assert.Contains("站长20字内！", apply(new[] { "master", new string('o', 21) }));
@@ -175,11 +182,13 @@ public class VisitorTests : IClassFixture<InstalledSite>
         Assert.Contains("昵称或密码不能为空！", reg(new[] { "password", "" }));
         Assert.Contains("密码重复不相同！", reg(new[] { "repassword", "abc124" }));
         Assert.Contains("昵称只能是中文、英文、数字和下划线！", reg(new[] { "membername", "--" }));
+        Assert.Contains("昵称只能是中文、英文、数字和下划线！", reg(new[] { "membername", "n.b" }));
         Assert.Contains("昵称为注册保留字！", reg(new[] { "membername", "master1" }));
         Assert.Contains("昵称2-20字内！", reg(new[] { "membername", "n" }));
         Assert.Contains("密码只能是英文和数字！", reg(new[] { "password", "-abc123", "repassword", "-abc123" }));
         Assert.Contains("密码6-20字内！", reg(new[] { "password", "abc", "repassword", "abc" }));
         Assert.Contains("网址格式不正确！", reg(new[] { "url", "somewhere" }));
+        Assert.Contains("网址格式不正确！", reg(new[] { "url", "my site http://a.example" }));
         Assert.Contains("邮件格式不正确！", reg(new[] { "email", "someone" }));
         Assert.Contains("ＱＱ格式不正确！", reg(new[] { "qq", "1234" }));
         Assert.Contains("注册成功！", reg(new string[0]));

@@ -76,19 +76,19 @@ public partial class GuestBook : System.Web.UI.Page
                     }
                     if (row["Url"].ToString()!=null && row["Url"].ToString().Length>0)
                     {
-                        sIsMemberName = " | <a href=\"" + row["Url"].ToString() + "\" target=\"_blank\" title=\"" + row["Url"].ToString() + "\">网址</a>";
+                        sIsMemberName = " | <a href=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\">网址</a>";
                     }
                     if (row["Email"].ToString() != null && row["Email"].ToString().Length > 0)
                     {
-                        sIsMemberName = sIsMemberName + " | <a href=\"mailto:" + row["Email"].ToString() + "\" target=\"_blank\" title=\"mailto:" + row["Email"].ToString() + "\">邮箱</a>";
+                        sIsMemberName = sIsMemberName + " | <a href=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\" target=\"_blank\" title=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\">邮箱</a>";
                     }
                     if (row["QQ"].ToString() != "0")
                     {
-                        sIsMemberName = sIsMemberName + " | <span style=\"cursor:pointer;\" title=\"" + row["QQ"].ToString() + "\">ＱＱ</span>";
+                        sIsMemberName = sIsMemberName + " | <span style=\"cursor:pointer;\" title=\"" + Server.HtmlEncode(row["QQ"].ToString()) + "\">ＱＱ</span>";
                     }
 
                     StringBuilder sb = new StringBuilder(IO.ReadFile(mblog.TemplateFolderPath + "GuestBookView.html"));
-                    sb.Replace("<#MBLOG_GUESTBOOK@MEMBERNAME#>", row["MemberName"].ToString());
+                    sb.Replace("<#MBLOG_GUESTBOOK@MEMBERNAME#>", Server.HtmlEncode(row["MemberName"].ToString()));
                     sb.Replace("<#MBLOG_GUESTBOOK@ISMEMBER#>", sIsMemberId);
                     sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKINFO#>", sIsMemberName);
                     sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKID#>", row["GuestBookId"].ToString());

@@ -37,6 +37,7 @@ public partial class Install : System.Web.UI.Page
     /// <param name="e">参数</param>
     protected void button2_ServerClick(object sender, System.EventArgs e)
     {
+        CheckInstalled();
         step2.Visible = false;
         step3.Visible = true;
         //检查用户是否重名
@@ -55,6 +56,7 @@ public partial class Install : System.Web.UI.Page
                 OleHelper.MakeInParam("@Password",FormsAuthentication.HashPasswordForStoringInConfigFile(password.Value.Trim(), "MD5").ToLower())
             };
             OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, getid, insert);
+            mBlog.Class.Session.Set("Install", "True");
         }
         webconfig.Value = IO.ReadFile(HttpContext.Current.Server.MapPath("~/web.config"));
     }
@@ -65,6 +67,7 @@ public partial class Install : System.Web.UI.Page
     /// <param name="e">参数</param>
     protected void button3_ServerClick(object sender, System.EventArgs e)
     {
+        CheckInstalled();
         step3.Visible = false;
         step4.Visible = true;
         IO.WriteFile(webconfig.Value,HttpContext.Current.Server.MapPath("~/") + "web.config");
@@ -81,4 +84,17 @@ public partial class Install : System.Web.UI.Page
         mblog.BuildIndexFile();
     }
     #endregion
+
+    /// <summary>
+    /// 已有博主时，只有本次建立博主的安装者或已登录的博主可以继续
+    /// </summary>
+    private void CheckInstalled()
+    {
+        string sql = "SELECT COUNT(0) FROM mBlog_Member WHERE IsMaster=True";
+        if (mBlog.Class.Session.Get("Install") == "" && mBlog.Class.Session.Get("IsMaster") != "True" && OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, sql).ToString() != "0")
+        {
+            Response.Write(Js.Alert("博客已经安装！", "history.back(1);"));
+            Response.End();
+        }
+    }
 }

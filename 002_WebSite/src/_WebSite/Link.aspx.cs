@@ -53,9 +53,9 @@ public partial class Link : System.Web.UI.Page
             foreach (DataRow drLogo in dsLogo.Tables[ 0 ].Rows)
             {
                 sbLogo.Append("<li>\r\n");
-                sbLogo.Append("    <a href=\"" + drLogo["Url"].ToString() + "\" target=\"_blank\">\r\n");
-                sbLogo.Append("    <img width=\"88\" height=\"31\" alt=\"网站：" + drLogo["WebName"].ToString() + "\r\n介绍：" + drLogo["WebInfo"].ToString() + "\r\n站长：" + drLogo["Master"].ToString() + "\" src=\"" + drLogo["Logo"].ToString() + "\" /><br />\r\n");
-                sbLogo.Append("    " + drLogo["WebName"].ToString() + "\r\n");
+                sbLogo.Append("    <a href=\"" + Server.HtmlEncode(drLogo["Url"].ToString()) + "\" target=\"_blank\">\r\n");
+                sbLogo.Append("    <img width=\"88\" height=\"31\" alt=\"网站：" + Server.HtmlEncode(drLogo["WebName"].ToString()) + "\r\n介绍：" + Server.HtmlEncode(drLogo["WebInfo"].ToString()) + "\r\n站长：" + Server.HtmlEncode(drLogo["Master"].ToString()) + "\" src=\"" + Server.HtmlEncode(drLogo["Logo"].ToString()) + "\" /><br />\r\n");
+                sbLogo.Append("    " + Server.HtmlEncode(drLogo["WebName"].ToString()) + "\r\n");
                 sbLogo.Append("    </a>\r\n");
                 sbLogo.Append("</li>\r\n");
             }
@@ -72,8 +72,8 @@ public partial class Link : System.Web.UI.Page
             foreach (DataRow drTxt in dsTxt.Tables[0].Rows)
             {
                 sbTxt.Append("<li>\r\n");
-                sbTxt.Append("    <a href=\""+drTxt["Url"].ToString()+"\" title=\"介绍："+drTxt["WebInfo"].ToString()+"\r\n站长："+drTxt["Master"].ToString()+"\" target=\"_blank\">\r\n");
-                sbTxt.Append("    "+drTxt["WebName"].ToString()+"\r\n");
+                sbTxt.Append("    <a href=\""+Server.HtmlEncode(drTxt["Url"].ToString())+"\" title=\"介绍："+Server.HtmlEncode(drTxt["WebInfo"].ToString())+"\r\n站长："+Server.HtmlEncode(drTxt["Master"].ToString())+"\" target=\"_blank\">\r\n");
+                sbTxt.Append("    "+Server.HtmlEncode(drTxt["WebName"].ToString())+"\r\n");
                 sbTxt.Append("    </a>\r\n");
                 sbTxt.Append("</li>\r\n");
             }
@@ -101,17 +101,17 @@ public partial class Link : System.Web.UI.Page
             Response.Write(Js.Alert("网址1-255字内！", "history.back();"));
             Response.End();
         }
-        if (!System.Text.RegularExpressions.Regex.IsMatch(Request.Form["url"].Trim(), @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?"))
+        if (!System.Text.RegularExpressions.Regex.IsMatch(Request.Form["url"].Trim(), @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$"))
         {
             Response.Write(Js.Alert("网址格式不正确！", "history.back();"));
             Response.End();
         }
-        if (Request.Form["logo"] == null || Request.Form["logo"].Trim().Length == 0 || Request.Form["logo"].Trim().Length > 255)
+        if (Request.Form["logo"] == null || Request.Form["logo"].Trim().Length > 255)
         {
-            Response.Write(Js.Alert("图标1-255字内！", "history.back();"));
+            Response.Write(Js.Alert("图标255字内！", "history.back();"));
             Response.End();
         }
-        if (!System.Text.RegularExpressions.Regex.IsMatch(Request.Form["logo"].Trim(), @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?"))
+        if (Request.Form["logo"].Trim().Length > 0 && !System.Text.RegularExpressions.Regex.IsMatch(Request.Form["logo"].Trim(), @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$"))
         {
             Response.Write(Js.Alert("图标格式不正确！", "history.back();"));
             Response.End();

@@ -44,7 +44,8 @@ public partial class mBlogLogin : System.Web.UI.Page
     private void Logout()
     {
         Response.Cookies["mBlog"].Expires=System.DateTime.Now;
-        Response.Redirect(Request.UrlReferrer.AbsolutePath);
+        Session.Abandon();
+        Response.Redirect(Request.UrlReferrer != null ? Request.UrlReferrer.AbsolutePath : "/" + mblog.BlogFolder);
     }
 
     /// <summary>
@@ -86,6 +87,10 @@ public partial class mBlogLogin : System.Web.UI.Page
                     Response.Cookies["mBlog"]["Email"] = dr["Email"].ToString();
                     Response.Cookies["mBlog"]["QQ"] = dr["QQ"].ToString();
                     Response.Cookies["mBlog"]["IsMaster"] = dr["IsMaster"].ToString();
+                    //登录身份记在服务器端，Cookie 只供显示
+                    mBlog.Class.Session.Set("MemberId", dr["MemberId"].ToString());
+                    mBlog.Class.Session.Set("MemberName", Request.Form["membername"].Trim());
+                    mBlog.Class.Session.Set("IsMaster", dr["IsMaster"].ToString());
                 }
                 Response.Write(Js.Alert("欢迎您登录！", "location.href=\"/" + mblog.BlogFolder + "\";"));
                 Response.End();

@@ -382,7 +382,7 @@ public class mblog
             {
                 StringBuilder str = new StringBuilder(templateStr);
                 str.Replace("<#MBLOG_COMMENT@URL#>", "/" + BlogFolder + HtmlFolder + dr["Url"].ToString() + "#" + dr["CommentId"].ToString());
-                str.Replace("<#MBLOG_COMMENT@MEMBERNAME#>", dr["MemberName"].ToString());
+                str.Replace("<#MBLOG_COMMENT@MEMBERNAME#>", HttpUtility.HtmlEncode(dr["MemberName"].ToString()));
                 str.Replace("<#MBLOG_COMMENT@POSTTIME#>", dr["PostTime"].ToString());
                 str.Replace("<#MBLOG_COMMENT@COMMENTCONTENT#>", mBlog.Class.Str.CutString(ClearUBBCode(dr["CommentContent"].ToString()), 12));
                 sb.Append(str);
@@ -409,7 +409,7 @@ public class mblog
                 StringBuilder str = new StringBuilder(templateStr);
                 str.Replace("<#MBLOG_FOLDER#>", BlogFolder);
                 str.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKID#>", dr["GuestBookId"].ToString());
-                str.Replace("<#MBLOG_GUESTBOOK@MEMBERNAME#>", dr["MemberName"].ToString());
+                str.Replace("<#MBLOG_GUESTBOOK@MEMBERNAME#>", HttpUtility.HtmlEncode(dr["MemberName"].ToString()));
                 str.Replace("<#MBLOG_GUESTBOOK@POSTTIME#>", dr["PostTime"].ToString());
                 str.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKCONTENT#>", mBlog.Class.Str.CutString(dr["GuestBookContent"].ToString(), 12));
                 sb.Append(str);
@@ -434,17 +434,17 @@ public class mblog
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 StringBuilder str = new StringBuilder(templateStr);
-                str.Replace("<#MBLOG_LINK@URL#>", dr["Url"].ToString());
-                str.Replace("<#MBLOG_LINK@WEBNAME#>", dr["WebName"].ToString());
-                str.Replace("<#MBLOG_LINK@MASTER#>", dr["Master"].ToString());
-                str.Replace("<#MBLOG_LINK@WEBINFO#>", dr["WebInfo"].ToString());
+                str.Replace("<#MBLOG_LINK@URL#>", HttpUtility.HtmlEncode(dr["Url"].ToString()));
+                str.Replace("<#MBLOG_LINK@WEBNAME#>", HttpUtility.HtmlEncode(dr["WebName"].ToString()));
+                str.Replace("<#MBLOG_LINK@MASTER#>", HttpUtility.HtmlEncode(dr["Master"].ToString()));
+                str.Replace("<#MBLOG_LINK@WEBINFO#>", HttpUtility.HtmlEncode(dr["WebInfo"].ToString()));
                 if (bool.Parse(dr["IsLogo"].ToString()))
                 {
-                    str.Replace("<#MBLOG_LINK@LINK#>", @"<img width=""88"" height=""31"" src=""" + dr["Logo"].ToString() + @""" />");
+                    str.Replace("<#MBLOG_LINK@LINK#>", @"<img width=""88"" height=""31"" src=""" + HttpUtility.HtmlEncode(dr["Logo"].ToString()) + @""" />");
                 }
                 else
                 {
-                    str.Replace("<#MBLOG_LINK@LINK#>", mBlog.Class.Str.CutString(dr["WebName"].ToString(), 12));
+                    str.Replace("<#MBLOG_LINK@LINK#>", HttpUtility.HtmlEncode(mBlog.Class.Str.CutString(dr["WebName"].ToString(), 12)));
                 }
                 sb.Append(str);
             }
@@ -579,16 +579,16 @@ public class mblog
         {
             str = Regex.Replace(str, "\r", "");
             str = Regex.Replace(str, "\n", "<br />");
-            str = Regex.Replace(str, @"\[url=(?<x>[^\]]*)\](?<y>[^\]]*)\[/url\]", @"<a href=$1 target=_blank>$2</a>", RegexOptions.IgnoreCase);
-            str = Regex.Replace(str, @"\[url\](?<x>[^\]]*)\[/url\]", @"<a href=$1 target=_blank>$1</a>", RegexOptions.IgnoreCase);
-            str = Regex.Replace(str, @"\[email=(?<x>[^\]]*)\](?<y>[^\]]*)\[/email\]", @"<a href=$1>$2</a>", RegexOptions.IgnoreCase);
-            str = Regex.Replace(str, @"\[email\](?<x>[^\]]*)\[/email\]", @"<a href=$1>$1</a>", RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, @"\[url=(?<x>https?://[^\]]*)\](?<y>[^\]]*)\[/url\]", @"<a href=""$1"" target=_blank>$2</a>", RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, @"\[url\](?<x>https?://[^\]]*)\[/url\]", @"<a href=""$1"" target=_blank>$1</a>", RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, @"\[email=(?<x>[^\]:]*)\](?<y>[^\]]*)\[/email\]", @"<a href=""$1"">$2</a>", RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, @"\[email\](?<x>[^\]:]*)\[/email\]", @"<a href=""$1"">$1</a>", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, @"\[b\](?<x>[^\]]*)\[/b\]", @"<b>$1</b>", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, @"\[i\](?<x>[^\]]*)\[/i\]", @"<i>$1</i>", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, @"\[u\](?<x>[^\]]*)\[/u\]", @"<u>$1</u>", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, @"\[quote](?<x>.*)\[/quote]", @"<div class=quote>$1</div>", RegexOptions.IgnoreCase);
             str = Regex.Replace(str, @"\[quote=(?<x>[^\]]*)\](?<y>[^\]]*)\[/quote\]", @"<div class=quote><span style=font-weight:bold;>引用“$1”的评论：</span><p />$2</div>", RegexOptions.IgnoreCase);
-            str = Regex.Replace(str, @"\[f\](?<x>[^\]]*)\[/f\]", "<img border=0 src=/" + BlogFolder + "Images/Face/$1.gif />", RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, @"\[f\](?<x>[^\]]*)\[/f\]", "<img border=0 src=\"/" + BlogFolder + "Images/Face/$1.gif\" />", RegexOptions.IgnoreCase);
         }
         return str;
     }

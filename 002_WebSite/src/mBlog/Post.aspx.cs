@@ -23,16 +23,17 @@ public partial class Post : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        MemberName = Request.Form["membername"].Trim();
-        Password = Request.Form["password"].Trim();
-        Url = Request.Form["url"].Trim();
-        Email = Request.Form["email"].Trim();
-        QQ = Request.Form["qq"].Trim();
+        MemberName = Request.Form["membername"]?.Trim();
+        Password = Request.Form["password"]?.Trim();
+        Url = Request.Form["url"]?.Trim();
+        Email = Request.Form["email"]?.Trim();
+        QQ = Request.Form["qq"]?.Trim();
+        LastLoginIp = Request.UserHostAddress;
 
-        if (Request.Cookies["mBlog"] != null)
+        if (mBlog.Class.Session.Get("MemberId") != "")
         {
-            MemberId = Request.Cookies["mBlog"]["MemberId"];
-            MemberName = Server.UrlDecode(Request.Cookies["mBlog"]["MemberName"]);
+            MemberId = mBlog.Class.Session.Get("MemberId");
+            MemberName = mBlog.Class.Session.Get("MemberName");
         }
 
         switch (Request.QueryString["action"])
@@ -51,7 +52,7 @@ public partial class Post : System.Web.UI.Page
     #region 表单操作
     private void PostComment()
     {
-        string commentContent = Request.Form["commentcontent"].Trim();
+        string commentContent = Request.Form["commentcontent"]?.Trim();
         bool valid = commentContent != null && !commentContent.Equals("") && !(commentContent.Length > 1000);
         if (!valid)
         {
@@ -84,7 +85,7 @@ public partial class Post : System.Web.UI.Page
             SQLString = "UPDATE mBlog_Count SET CommentCount=CommentCount+1";
             mBlog.Data.OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, SQLString);
 
-            Response.Redirect(Request.UrlReferrer.AbsolutePath);
+            Response.Redirect(Request.UrlReferrer != null ? Request.UrlReferrer.AbsolutePath : "/" + mblog.BlogFolder);
         }
     }
 
@@ -93,7 +94,7 @@ public partial class Post : System.Web.UI.Page
     /// </summary>
     private void PostGuestBook()
     {
-        string GuestBookContent = Request.Form["guestbookcontent"].Trim();
+        string GuestBookContent = Request.Form["guestbookcontent"]?.Trim();
         bool valid = GuestBookContent != null && !GuestBookContent.Equals("") && !(GuestBookContent.Length > 1000);
         if (!valid)
         {
@@ -121,7 +122,7 @@ public partial class Post : System.Web.UI.Page
             SQLString = "UPDATE mBlog_Count SET GuestBookCount=GuestBookCount+1";
             mBlog.Data.OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, SQLString);
 
-            Response.Redirect(Request.UrlReferrer.AbsolutePath);
+            Response.Redirect(Request.UrlReferrer != null ? Request.UrlReferrer.AbsolutePath : "/" + mblog.BlogFolder);
         }
     }
     #endregion
@@ -152,7 +153,7 @@ public partial class Post : System.Web.UI.Page
         }
         else
         {
-            valid = Regex.IsMatch(Url, @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?");
+            valid = Regex.IsMatch(Url, @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$");
             if (valid)
             {
                 Url = Str.CutString(Url, 255).ToLower();
@@ -171,7 +172,7 @@ public partial class Post : System.Web.UI.Page
         }
         else
         {
-            valid = Regex.IsMatch(Email, @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            valid = Regex.IsMatch(Email, @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
             if (valid)
             {
                 Email = Str.CutString(Email, 50).ToLower();
@@ -202,7 +203,7 @@ public partial class Post : System.Web.UI.Page
         if(Password != null && Password.Length > 0) // 用于后台主人发布信息
         {
             // 未登录状态则要求填写密码，登录状态直接发言
-            if (Request.Cookies["mBlog"] == null && MemberName != null && !MemberName.Equals(""))
+            if (mBlog.Class.Session.Get("MemberId") == "" && MemberName != null && !MemberName.Equals(""))
             { 
                 Password = FormsAuthentication.HashPasswordForStoringInConfigFile(Password, "MD5");
                 SQLString = "UPDATE mBlog_Member SET LastLoginTime=Now(),LastLoginIp=@LastLoginIp WHERE MemberName=@MemberName AND Password=@Password";
@@ -233,6 +234,9 @@ public partial class Post : System.Web.UI.Page
                         Response.Cookies["mBlog"]["Email"] = Dr["Email"].ToString();
                         Response.Cookies["mBlog"]["QQ"] = Dr["QQ"].ToString();
                         Response.Cookies["mBlog"]["IsMaster"] = Dr["IsMaster"].ToString();
+                        mBlog.Class.Session.Set("MemberId", Dr["MemberId"].ToString());
+                        mBlog.Class.Session.Set("MemberName", MemberName);
+                        mBlog.Class.Session.Set("IsMaster", Dr["IsMaster"].ToString());
                         MemberId = Dr["MemberId"].ToString();
                         Url = Dr["Url"].ToString();
                         Email = Dr["Email"].ToString();
@@ -244,7 +248,7 @@ public partial class Post : System.Web.UI.Page
         else
         {
             // 验证昵称与注册页面的 留言者相同
-            if (Request.Cookies["mBlog"] == null)
+            if (mBlog.Class.Session.Get("MemberId") == "")
             {
                 valid = Regex.IsMatch(MemberName.ToLower(), mblog.RegKeyword.ToLower());
                 if (valid)

@@ -18,7 +18,7 @@ public partial class Admin_AdminCategory : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         //管理员
-        if (Request.Cookies["mBlog"] == null || !Boolean.Parse(Request.Cookies["mBlog"]["IsMaster"]))
+        if (mBlog.Class.Session.Get("IsMaster") != "True")
         {
             Response.Redirect("../Login.aspx");
         }
@@ -113,7 +113,7 @@ public partial class Admin_AdminCategory : System.Web.UI.Page
                 if (Request.QueryString["action"] == "edit" && Request.QueryString["id"] == dr["CategoryId"].ToString())
                 {
                     stringBuilder.Append("<ul class=\"list\">\r\n");
-                    stringBuilder.Append("   <li class=\"categoryname\"><input type=\"text\" id=\"categoryname\" name=\"categoryname\" size=\"45\" maxlength=\"100\" value=\"" + Server.HtmlDecode(dr["CategoryName"].ToString()) + "\"></li>\r\n");
+                    stringBuilder.Append("   <li class=\"categoryname\"><input type=\"text\" id=\"categoryname\" name=\"categoryname\" size=\"45\" maxlength=\"100\" value=\"" + Server.HtmlEncode(Server.HtmlDecode(dr["CategoryName"].ToString())) + "\"></li>\r\n");
                     stringBuilder.Append("   <li class=\"articlecount\">" + dr["ArticleCount"].ToString() + "</li>\r\n");
                     stringBuilder.Append("   <li class=\"sort\"><input type=\"text\" name=\"sort\" size=\"5\" maxlength=\"4\" value=\"" + dr["sort"].ToString() + "\"></li>\r\n");
                     stringBuilder.Append("   <li class=\"operate\"><input type=\"submit\" value=\"修改\" onClick=\"return ValidCategoryName();\" /> [<a href=\"?action=del&id=" + dr["CategoryId"].ToString() + @""">删除</a>]</li>" + "\r\n");

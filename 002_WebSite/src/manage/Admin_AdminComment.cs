@@ -17,7 +17,7 @@ public partial class Admin_AdminComment : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         //管理员
-        if (Request.Cookies["mBlog"] == null || !Boolean.Parse(Request.Cookies["mBlog"]["IsMaster"]))
+        if (mBlog.Class.Session.Get("IsMaster") != "True")
         {
             Response.Redirect("../Login.aspx");
         }
@@ -73,10 +73,10 @@ public partial class Admin_AdminComment : System.Web.UI.Page
                     stringBuilder.Append("</ul>\r\n");
 
                     stringBuilder.Append("<ul class=\"postmember\" id=\"postmember" + dr["CommentId"].ToString() + "\" style=\"display: none;\">\r\n");
-                    stringBuilder.Append("   <li>昵称：" + dr["MemberName"].ToString() + "</li>\r\n");
-                    stringBuilder.Append("   <li>网址：<a href=\"" + dr["Url"].ToString() + "\">" + dr["Url"].ToString() + "</a></li>\r\n");
-                    stringBuilder.Append("   <li>邮件：" + dr["Email"].ToString() + "</li>\r\n");
-                    stringBuilder.Append("   <li>ＱＱ：" + dr["QQ"].ToString() + "</li>\r\n");
+                    stringBuilder.Append("   <li>昵称：" + Server.HtmlEncode(dr["MemberName"].ToString()) + "</li>\r\n");
+                    stringBuilder.Append("   <li>网址：<a href=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\">" + Server.HtmlEncode(dr["Url"].ToString()) + "</a></li>\r\n");
+                    stringBuilder.Append("   <li>邮件：" + Server.HtmlEncode(dr["Email"].ToString()) + "</li>\r\n");
+                    stringBuilder.Append("   <li>ＱＱ：" + Server.HtmlEncode(dr["QQ"].ToString()) + "</li>\r\n");
                     stringBuilder.Append("</ul>\r\n");
                 }
 
@@ -102,13 +102,13 @@ public partial class Admin_AdminComment : System.Web.UI.Page
     protected void del_ServerClick(object sender, EventArgs e)
     {
         //将文章的评论次数减1
-        string sqlStr = "UPDATE mBlog_Article SET CommentCount=CommentCount-1 WHERE ArticleId=@ArticleId";
-        OleDbParameter prams = OleHelper.MakeInParam("@ArticleId", Request.QueryString["articleid"]);
+        string sqlStr = "UPDATE mBlog_Article SET CommentCount=CommentCount-1 WHERE ArticleId IN (SELECT ArticleId FROM mBlog_Comment WHERE CommentId=@CommentId)";
+        OleDbParameter prams = OleHelper.MakeInParam("@CommentId", Request.QueryString["id"]);
         OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr, prams);
 
         //将网站的评论次数减1
-        sqlStr = "UPDATE mBlog_Count SET CommentCount=CommentCount-1";
-        OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr);
+        sqlStr = "UPDATE mBlog_Count SET CommentCount=CommentCount-1 WHERE EXISTS (SELECT 0 FROM mBlog_Comment WHERE CommentId=@CommentId)";
+        OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr, prams);
 
         //删除评论
         sqlStr = "DELETE FROM mBlog_Comment WHERE CommentId=@CommentId";

@@ -17,7 +17,7 @@ public partial class Admin_AdminMember : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         //管理员
-        if (Request.Cookies["mBlog"] == null || !Boolean.Parse(Request.Cookies["mBlog"]["IsMaster"]))
+        if (mBlog.Class.Session.Get("IsMaster") != "True")
         {
             Response.Redirect("../Login.aspx");
         }
@@ -59,7 +59,7 @@ public partial class Admin_AdminMember : System.Web.UI.Page
         DataSet ds = OleHelper.ExecuteDataSet(mblog.ConnStr, CommandType.Text, sqlStr, prams);
         foreach (DataRow dr in ds.Tables[0].Rows)
         {
-            MemberName.Text = dr["MemberName"].ToString();
+            MemberName.Text = Server.HtmlEncode(dr["MemberName"].ToString());
             url.Value = dr["Url"].ToString();
             email.Value = dr["Email"].ToString();
             qq.Value = dr["QQ"].ToString();
@@ -100,7 +100,7 @@ public partial class Admin_AdminMember : System.Web.UI.Page
                 if (i > intPageSize * (intPageNow - 1) && i <= intPageSize * intPageNow)
                 {
                     stringBuilder.Append("<ul class=\"list\">\r\n");
-                    stringBuilder.Append("   <li class=\"membername\">" + dr["MemberName"].ToString() + "</li>\r\n");
+                    stringBuilder.Append("   <li class=\"membername\">" + Server.HtmlEncode(dr["MemberName"].ToString()) + "</li>\r\n");
                     stringBuilder.Append("   <li class=\"ismaster\">" + dr["IsMaster"].ToString() + "</li>\r\n");
                     stringBuilder.Append("   <li class=\"lastlogintime\">" + dr["LastLoginTime"].ToString() + "</li>\r\n");
                     stringBuilder.Append("   <li class=\"operate\">[<a href=\"?action=edit&id=" + dr["MemberId"].ToString() + @""">修改</a>] [<a href=""?action=del&id=" + dr["MemberId"].ToString() + @"""" + ">删除</a>]</li>" + "\r\n");

@@ -13,7 +13,7 @@ public partial class Admin_Index : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        if (Request.Cookies["mBlog"] == null || !Boolean.Parse(Request.Cookies["mBlog"]["IsMaster"]))
+        if (mBlog.Class.Session.Get("IsMaster") != "True")
         {
             Response.Redirect("../Login.aspx");
         }

@@ -46,7 +46,7 @@ namespace mBlog.Class
             {
                 requestUrl = url + "?page=" + pageNumber;
             }
-            return requestUrl;
+            return System.Web.HttpUtility.HtmlEncode(requestUrl);
         }
 
         private static string ShowPageBar(int pageNumber, int pageCount, string requestUrl)

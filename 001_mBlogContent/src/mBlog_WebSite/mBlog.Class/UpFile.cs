@@ -59,7 +59,7 @@ namespace mBlog.Class
             //如果没有设置允许上传类型，则允许所有
             for (int i = 0; i < AllowFileType.Length; i++)
             {
-                if (fileEx.IndexOf(AllowFileType[i].ToLower()) > -1)
+                if (AllowFileType[i].Length == 0 || fileEx == "." + AllowFileType[i].ToLower())
                 {
                     isAllow = true;
                     break;

@@ -15,7 +15,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		//验证是否已经登录
-		bool IsMaster = Request.Cookies["mBlog"]==null ? false : bool.Parse(Request.Cookies["mBlog"]["IsMaster"]);
+		bool IsMaster = mBlog.Class.Session.Get("IsMaster") == "True";
 		if (!IsMaster)
 		{
 			Response.Redirect("../Login.aspx");
@@ -182,6 +182,10 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 					}
 				}
 
+				//原栏目文章数减1
+				strSql = "UPDATE mBlog_Category SET ArticleCount=ArticleCount-1 WHERE CategoryId IN (SELECT CategoryId FROM mBlog_Article WHERE ArticleId=@ArticleId)";
+				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]));
+
 				//更新日志
 				strSql = "UPDATE mBlog_Article SET ArticleTitle=@ArticleTitle,ArticleExcerpt=@ArticleExcerpt,ArticleContent=@ArticleContent,CategoryId=@CategoryId,Url=NULL,Tags=@Tags,PostTime=@PostTime,IsTop=@IsTop WHERE ArticleId=@ArticleId";
 				OleDbParameter[] param2 = {
@@ -195,16 +199,20 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 											OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"])
 										};
 				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, param2);
+
+				//新栏目文章数加1
+				strSql = "UPDATE mBlog_Category SET ArticleCount=ArticleCount+1 WHERE CategoryId=@CategoryId";
+				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@CategoryId", Request.Form["categoryid"]));
 				break;
 		}
 
-		//引用通告
+		//重建文章
+		BulidNullUrlArticleFile();
+		//引用通告（重建后日志才有地址）
 		if (trackback.Value.Trim().Length > 0)
 		{
 			PostTrackBack(trackback.Value.Trim(), Server.HtmlEncode(articletitle.Value.Trim()), Str.CutString(ArticleExcerpt, 200));
 		}
-		//重建文章
-		BulidNullUrlArticleFile();
 
 		Response.Redirect("AdminArticle.aspx");
 	}
@@ -261,12 +269,15 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 	{
 		if (System.Text.RegularExpressions.Regex.IsMatch(remoteUrl, @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?"))
 		{
+			//本日志的地址：修改时为所改日志，添加时为最新添加的日志
+			string strSql = Request.QueryString["id"] == null ? "SELECT TOP 1 Url FROM mBlog_Article ORDER BY ArticleId DESC" : "SELECT Url FROM mBlog_Article WHERE ArticleId=@ArticleId";
+			string articleUrl = Request.Url.GetLeftPart(UriPartial.Authority) + "/" + mblog.BlogFolder + mblog.HtmlFolder + OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]));
 			string postStr = null;
 			//开始拼装POST数据
-			postStr = "blog_name=" + mblog.BlogName;
-			postStr += "&url=" + remoteUrl;
-			postStr += "&title=" + title;
-			postStr += "&excerpt=" + excerpt;
+			postStr = "blog_name=" + Server.UrlEncode(mblog.BlogName);
+			postStr += "&url=" + Server.UrlEncode(articleUrl);
+			postStr += "&title=" + Server.UrlEncode(title);
+			postStr += "&excerpt=" + Server.UrlEncode(excerpt);
 			//转换编码
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(postStr);
 
@@ -276,9 +287,14 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 			request.ContentType = "application/x-www-form-urlencoded";
 			request.ContentLength = bytes.Length;
 
-			System.IO.Stream requestStream = request.GetRequestStream();
-			requestStream.Write(bytes, 0, bytes.Length); //POST文章
-			requestStream.Close();
+			try
+			{
+				System.IO.Stream requestStream = request.GetRequestStream();
+				requestStream.Write(bytes, 0, bytes.Length); //POST文章
+				requestStream.Close();
+				request.GetResponse().Close(); //等对方收下
+			}
+			catch (System.Net.WebException) { } //对方不可达时日志照常保存
 		}
 	}
 

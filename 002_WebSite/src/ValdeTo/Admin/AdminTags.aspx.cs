@@ -7,12 +7,12 @@ using mBlog.Data;
 
 public partial class Admin_AdminTags : System.Web.UI.Page
 {
-	public static string PageBar = null;
+	public string PageBar = null;
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		//验证是否已经登录
-		bool IsMaster = Request.Cookies["mBlog"] == null ? false : bool.Parse(Request.Cookies["mBlog"]["IsMaster"]);
+		bool IsMaster = mBlog.Class.Session.Get("IsMaster") == "True";
 		if (!IsMaster)
 		{
 			Response.Redirect("../Login.aspx");

@@ -11,7 +11,7 @@ public partial class Admin_AdminLink : System.Web.UI.Page
     protected string PageBar = null;
     protected void Page_Load(object sender, EventArgs e)
     {
-        bool IsMaster = Request.Cookies["mBlog"] != null && bool.Parse(Request.Cookies["mBlog"]["IsMaster"]);
+        bool IsMaster = mBlog.Class.Session.Get("IsMaster") == "True";
         if (!IsMaster)
         {
             Response.Redirect("../Login.aspx");
@@ -74,7 +74,7 @@ public partial class Admin_AdminLink : System.Web.UI.Page
             if (LinkId > (PageSize * (PageId - 1)) && LinkId <= PageSize * PageId)
             {
                 Builder.Append("<ul class=\"list\">\r\n");
-                Builder.Append("   <li class=\"webname\"><a href=\"" + Row["Url"].ToString() + "\" target=\"_blank\">" + Row["WebName"].ToString() + "</a></li>\r\n");
+                Builder.Append("   <li class=\"webname\"><a href=\"" + Server.HtmlEncode(Row["Url"].ToString()) + "\" target=\"_blank\">" + Server.HtmlEncode(Row["WebName"].ToString()) + "</a></li>\r\n");
                 Builder.Append("   <li class=\"islogo\">" + Row["IsLogo"].ToString() + "</li>\r\n");
                 Builder.Append("   <li class=\"posttime\">" + Row["PostTime"].ToString() + "</li>\r\n");
                 Builder.Append("   <li class=\"operate\">[<a href=\"?action=edit&id=" + Row["LinkId"].ToString() + "\">修改</a>] [<a href=\"?action=del&id=" + Row["LinkId"].ToString() + "\">删除</a>]</li>\r\n");

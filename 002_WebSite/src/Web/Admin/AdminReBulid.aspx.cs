@@ -7,7 +7,7 @@ public partial class Admin_AdminReBulid : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        bool IsMaster = Request.Cookies["mBlog"] != null && bool.Parse(Request.Cookies["mBlog"]["IsMaster"]);
+        bool IsMaster = mBlog.Class.Session.Get("IsMaster") == "True";
         if (!IsMaster)
         {
             Response.Redirect("../Login.aspx");

@@ -11,7 +11,7 @@ public partial class Admin_AdminCount : System.Web.UI.Page
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		//是否为管理员
-		if (!(Request.Cookies["mBlog"] != null && bool.Parse(Request.Cookies["mBlog"]["IsMaster"])))
+		if (mBlog.Class.Session.Get("IsMaster") != "True")
 		{
 			Response.Redirect("../Login.aspx");
 		}

@@ -18,7 +18,7 @@ public partial class Admin_AdminGuestBook : System.Web.UI.Page
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		//是否为管理员
-		if (!(Request.Cookies["mBlog"] != null && bool.Parse(Request.Cookies["mBlog"]["IsMaster"])))
+		if (mBlog.Class.Session.Get("IsMaster") != "True")
 		{
 			Response.Redirect("../Login.aspx");
 		}
@@ -73,10 +73,10 @@ public partial class Admin_AdminGuestBook : System.Web.UI.Page
 					strTemp.Append("   <li class=\"operate\">[<a href=\"javascript:view(" + dr["GuestBookId"].ToString() + ")\">查看</a>] [<a href=\"?action=del&id=" + dr["GuestBookId"].ToString() + "\">删除</a>]</li>\r\n");
 					strTemp.Append("</ul>\r\n");
 					strTemp.Append("<ul class=\"postmember\" id=\"postmember" + dr["GuestBookId"].ToString() + "\" style=\"display: none;\">\r\n");
-					strTemp.Append("   <li>昵称：" + dr["MemberName"].ToString() + "</li>\r\n");
-					strTemp.Append("   <li>网址：<a href=\"" + dr["Url"].ToString() + "\">" + dr["Url"].ToString() + "</a></li>\r\n");
-					strTemp.Append("   <li>邮件：" + dr["Email"].ToString() + "</li>\r\n");
-					strTemp.Append("   <li>ＱＱ：" + dr["QQ"].ToString() + "</li>\r\n");
+					strTemp.Append("   <li>昵称：" + Server.HtmlEncode(dr["MemberName"].ToString()) + "</li>\r\n");
+					strTemp.Append("   <li>网址：<a href=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\">" + Server.HtmlEncode(dr["Url"].ToString()) + "</a></li>\r\n");
+					strTemp.Append("   <li>邮件：" + Server.HtmlEncode(dr["Email"].ToString()) + "</li>\r\n");
+					strTemp.Append("   <li>ＱＱ：" + Server.HtmlEncode(dr["QQ"].ToString()) + "</li>\r\n");
 					strTemp.Append("</ul>\r\n");
 
 				}
@@ -92,8 +92,8 @@ public partial class Admin_AdminGuestBook : System.Web.UI.Page
 
 	protected void del_ServerClick(object sender, EventArgs e)
 	{
-		string strSql = "UPDATE mBlog_Count SET GuestBookCount=GuestBookCount-1";
-		OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql);
+		string strSql = "UPDATE mBlog_Count SET GuestBookCount=GuestBookCount-1 WHERE EXISTS (SELECT 0 FROM mBlog_GuestBook WHERE GuestBookId=@GuestBookId)";
+		OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@GuestBookId", Request.QueryString["id"]));
 
 		strSql = "DELETE FROM mBlog_GuestBook WHERE GuestBookId=@GuestBookId";
 		OleDbParameter param = OleHelper.MakeInParam("@GuestBookId", Request.QueryString["id"]);

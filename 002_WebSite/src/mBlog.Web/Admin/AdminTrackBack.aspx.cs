@@ -12,13 +12,13 @@ using mBlog.Class;
 public partial class Admin_AdminTrackBack : System.Web.UI.Page
 {
 	#region 方法
-	protected static String PageBar = null;
+	protected String PageBar = null;
 	#endregion
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		//是否为管理员
-		if (!(Request.Cookies["mBlog"] != null && bool.Parse(Request.Cookies["mBlog"]["IsMaster"])))
+		if (mBlog.Class.Session.Get("IsMaster") != "True")
 		{
 			Response.Redirect("../Login.aspx");
 		}
@@ -69,8 +69,8 @@ public partial class Admin_AdminTrackBack : System.Web.UI.Page
 				if (i > intPageSize * (intCurrPage - 1) && i <= intPageSize * intCurrPage)
 				{
 					strTemp.Append("<ul class=\"list\">\r\n");
-					strTemp.Append("   <li class=\"blogtitle\"><a href=\"" + dr["Url"].ToString() + "\" target=\"_blank\" title=\"" + dr["Title"].ToString() + "\">" + dr["Title"].ToString() + "</a></li>\r\n");
-					strTemp.Append("   <li class=\"blogname\"><a href=\"" + dr["Url"].ToString() + "\" target=\"_blank\" title=\"" + dr["BlogName"].ToString() + "\">" + dr["BlogName"].ToString() + "</a></li>\r\n");
+					strTemp.Append("   <li class=\"blogtitle\"><a href=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(dr["Title"].ToString()) + "\">" + Server.HtmlEncode(dr["Title"].ToString()) + "</a></li>\r\n");
+					strTemp.Append("   <li class=\"blogname\"><a href=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(dr["BlogName"].ToString()) + "\">" + Server.HtmlEncode(dr["BlogName"].ToString()) + "</a></li>\r\n");
 					strTemp.Append("   <li class=\"posttime\">" + dr["PostTime"].ToString() + "</li>\r\n");
 					strTemp.Append("   <li class=\"operate\">[<a href=\"javascript:view(" + dr["TrackBackId"].ToString() + ")\">查看</a>] [<a href=\"?action=del&id=" + dr["TrackBackId"].ToString() + "&articleid=" + dr["ArticleId"].ToString() + "\">删除</a>]</li>\r\n");
 					strTemp.Append("</ul>\r\n");
@@ -78,7 +78,7 @@ public partial class Admin_AdminTrackBack : System.Web.UI.Page
 					{
 						dr["Excerpt"] = "暂无摘要！";
 					}
-					strTemp.Append("<h3 id=\"excerpt" + dr["TrackBackId"].ToString() + "\" style=\"display: none;\">日志摘要：<br />" + Str.ClearHTMLCode(dr["Excerpt"].ToString()).Replace("\r\n", "<br />") + "</h3>\r\n");
+					strTemp.Append("<h3 id=\"excerpt" + dr["TrackBackId"].ToString() + "\" style=\"display: none;\">日志摘要：<br />" + Server.HtmlEncode(Str.ClearHTMLCode(dr["Excerpt"].ToString())).Replace("\r\n", "<br />") + "</h3>\r\n");
 
 				}
 				i++;
@@ -92,11 +92,11 @@ public partial class Admin_AdminTrackBack : System.Web.UI.Page
 
 	protected void del_ServerClick(object sender, EventArgs e)
 	{
-		string strSql = "UPDATE mBlog_Count SET TrackBackCount=TrackBackCount-1";
-		OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql);
+		string strSql = "UPDATE mBlog_Count SET TrackBackCount=TrackBackCount-1 WHERE EXISTS (SELECT 0 FROM mBlog_TrackBack WHERE TrackBackId=@TrackBackId)";
+		OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@TrackBackId", Request.QueryString["id"]));
 
-		strSql = "UPDATE mBlog_Article SET TrackBackCount=TrackBackCount-1 WHERE ArticleId=@ArticleId";
-		OleDbParameter param = OleHelper.MakeInParam("@ArticleId", Request.QueryString["articleid"]);
+		strSql = "UPDATE mBlog_Article SET TrackBackCount=TrackBackCount-1 WHERE ArticleId IN (SELECT ArticleId FROM mBlog_TrackBack WHERE TrackBackId=@TrackBackId)";
+		OleDbParameter param = OleHelper.MakeInParam("@TrackBackId", Request.QueryString["id"]);
 		OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, strSql, param);
 
 		strSql = "DELETE FROM mBlog_TrackBack WHERE TrackBackId=@TrackBackId";

@@ -94,7 +94,7 @@ public partial class Ajax : System.Web.UI.Page
             sb.Append(" | 引用：" + dr["TrackBackCount"].ToString());
         }
 
-        Response.Write(sb.ToString().Substring(3));
+        Response.Write(sb.Length > 0 ? sb.ToString().Substring(3) : "");
     }
 
     private void LoadComment(string articleId)
@@ -123,22 +123,22 @@ public partial class Ajax : System.Web.UI.Page
 
                 if (dr["Url"].ToString() != null && dr["Url"].ToString().Length > 0)
                 {
-                    online = " | <a href=\"" + dr["Url"].ToString() + "\" target=\"_blank\" title=\"" + dr["Url"].ToString() + "\">网址</a>";
+                    online = " | <a href=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(dr["Url"].ToString()) + "\">网址</a>";
                 }
 
                 if (dr["Email"].ToString() != null && dr["Email"].ToString().Length > 0)
                 {
-                    online = online + " | <a href=\"mailto:" + dr["Email"].ToString() + "\" target=\"_blank\" title=\"mailto:" + dr["Email"].ToString() + "\">邮箱</a>";
+                    online = online + " | <a href=\"mailto:" + Server.HtmlEncode(dr["Email"].ToString()) + "\" target=\"_blank\" title=\"mailto:" + Server.HtmlEncode(dr["Email"].ToString()) + "\">邮箱</a>";
                 }
 
                 if (dr["QQ"].ToString() != "0")
                 {
-                    online = online + " | <span style=\"cursor:pointer;\" title=\"" + dr["QQ"].ToString() + "\">ＱＱ</span>";
+                    online = online + " | <span style=\"cursor:pointer;\" title=\"" + Server.HtmlEncode(dr["QQ"].ToString()) + "\">ＱＱ</span>";
                 }
 
                 StringBuilder sbComment = new StringBuilder(IO.ReadFile(mblog.TemplateFolderPath + "CommentView.html"));
 
-                sbComment.Replace("<#MBLOG_COMMENT@MEMBERNAME#>", dr["MemberName"].ToString());
+                sbComment.Replace("<#MBLOG_COMMENT@MEMBERNAME#>", Server.HtmlEncode(dr["MemberName"].ToString()));
                 sbComment.Replace("<#MBLOG_COMMENT@ISMEMBER#>", isMember);
                 sbComment.Replace("<#MBLOG_COMMENT@COMMENTINFO#>", online);
                 sbComment.Replace("<#MBLOG_COMMENT@COMMENTID#>", dr["CommentId"].ToString());
@@ -161,7 +161,7 @@ public partial class Ajax : System.Web.UI.Page
     {
         StringBuilder sbInfo = new StringBuilder();
 
-        if (Request.Cookies["mBlog"] != null)
+        if (Request.Cookies["mBlog"] != null && mBlog.Class.Session.Get("MemberId") != "")
         {
             sbInfo.Append(Server.UrlDecode(Request.Cookies["mBlog"]["MemberName"]) + "，已登录");
 

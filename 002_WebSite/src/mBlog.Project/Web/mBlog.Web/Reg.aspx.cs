@@ -42,7 +42,7 @@ public partial class Reg : System.Web.UI.Page
 			Response.Write(Js.Alert("密码重复不相同！", "history.back();"));
 			Response.End();
 		}
-		else if (!Regex.IsMatch(Request.Form["membername"].Trim(), @"[\w\u4e00-\u9fa5]+"))
+		else if (!Regex.IsMatch(Request.Form["membername"].Trim(), @"^[\w\u4e00-\u9fa5]+$"))
 		{
 			Response.Write(Js.Alert("昵称只能是中文、英文、数字和下划线！", "history.back();"));
 			Response.End();
@@ -57,7 +57,7 @@ public partial class Reg : System.Web.UI.Page
 			Response.Write(Js.Alert("昵称2-20字内！", "history.back();"));
 			Response.End();
 		}
-		else if (!Regex.IsMatch(Request.Form["password"].Trim(), @"^[A-Za-z0-9]+"))
+		else if (!Regex.IsMatch(Request.Form["password"].Trim(), @"^[A-Za-z0-9]+$"))
 		{
 			Response.Write(Js.Alert("密码只能是英文和数字！", "history.back();"));
 			Response.End();
@@ -67,7 +67,7 @@ public partial class Reg : System.Web.UI.Page
 			Response.Write(Js.Alert("密码6-20字内！", "history.back();"));
 			Response.End();
 		}
-		else if (Request.Form["url"].Trim().Length > 0 && !Regex.IsMatch(Request.Form["url"].Trim(), @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?"))
+		else if (Request.Form["url"].Trim().Length > 0 && !Regex.IsMatch(Request.Form["url"].Trim(), @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$"))
 		{
 			Response.Write(Js.Alert("网址格式不正确！", "history.back();"));
 			Response.End();
@@ -77,7 +77,7 @@ public partial class Reg : System.Web.UI.Page
 			Response.Write(Js.Alert("网址255字内！", "history.back();"));
 			Response.End();
 		}
-		else if (Request.Form["email"].Trim().Length > 0 && !Regex.IsMatch(Request.Form["email"].Trim(), @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*"))
+		else if (Request.Form["email"].Trim().Length > 0 && !Regex.IsMatch(Request.Form["email"].Trim(), @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$"))
 		{
 			Response.Write(Js.Alert("邮件格式不正确！", "history.back();"));
 			Response.End();
@@ -123,6 +123,9 @@ public partial class Reg : System.Web.UI.Page
 		Response.Cookies["mBlog"]["Email"] = Request.Form["email"].Trim();
 		Response.Cookies["mBlog"]["QQ"] = Request.Form["qq"].Trim();
 		Response.Cookies["mBlog"]["IsMaster"] = "False";
+		mBlog.Class.Session.Set("MemberId", Response.Cookies["mBlog"]["MemberId"]);
+		mBlog.Class.Session.Set("MemberName", Request.Form["membername"].Trim());
+		mBlog.Class.Session.Set("IsMaster", "False");
 
 		Response.Write(Js.Alert("注册成功！", "location.href=\"/" + mblog.BlogFolder + "\";"));
 		Response.End();

@@ -14,30 +14,30 @@ public partial class TrackBack : System.Web.UI.Page
 {
 	protected void Page_Load(object sender, System.EventArgs e)
 	{
-		string trackTitle = Str.CutString(Request.QueryString["title"], 100);
-		string trackExcerpt = Str.CutString(Request.QueryString["excerpt"], 255);
+		string trackTitle = Str.CutString(TrackBackData("title"), 100);
+		string trackExcerpt = Str.CutString(TrackBackData("excerpt"), 255);
 
-		if (Request.QueryString["id"] == null || Request.QueryString["blog_name"] == null || Request.QueryString["url"] == null)
+		if (TrackBackData("id") == null || TrackBackData("blog_name") == null || TrackBackData("url") == null)
 		{
 			WriteTrackBackXml("Request data is bad.");
 		}
 		else
 		{
-			if (Request.QueryString["title"] == null)
+			if (TrackBackData("title") == null)
 			{
-				trackTitle = Str.CutString(Request.QueryString["blog_name"], 100);
+				trackTitle = Str.CutString(TrackBackData("blog_name"), 100);
 			}
 
 			if (trackExcerpt == null)
 			{
-				trackExcerpt = Str.CutString(Request.QueryString["blog_name"], 100);
+				trackExcerpt = Str.CutString(TrackBackData("blog_name"), 100);
 			}
 
 			string sqlStr = "SELECT COUNT(0) FROM mBlog_TrackBack WHERE ArticleId=@ArticleId AND (Url=@Url OR PostIp=@PostIp)";
 
 			OleDbParameter[] prms = {
-										OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]),
-										OleHelper.MakeInParam("@Url", Str.CutString(Request.QueryString["url"], 255).ToLower()),
+										OleHelper.MakeInParam("@ArticleId", TrackBackData("id")),
+										OleHelper.MakeInParam("@Url", Str.CutString(TrackBackData("url"), 255).ToLower()),
 										OleHelper.MakeInParam("@PostIp", Request.UserHostAddress)
 									};
 
@@ -50,9 +50,9 @@ public partial class TrackBack : System.Web.UI.Page
 				sqlStr = "INSERT INTO mBlog_TrackBack(ArticleId,BlogName,Url,Title,Excerpt,PostIp) VALUES(@ArticleId,@BlogName,@Url,@Title,@Excerpt,@PostIp)";
 
 				OleDbParameter[] prmTrackBack = {
-													OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]),
-													OleHelper.MakeInParam("@BlogName", Str.CutString(Request.QueryString["blog_name"], 100)),
-													OleHelper.MakeInParam("@Url", Str.CutString(Request.QueryString["url"], 255).ToLower()),
+													OleHelper.MakeInParam("@ArticleId", TrackBackData("id")),
+													OleHelper.MakeInParam("@BlogName", Str.CutString(TrackBackData("blog_name"), 100)),
+													OleHelper.MakeInParam("@Url", Str.CutString(TrackBackData("url"), 255).ToLower()),
 													OleHelper.MakeInParam("@Title", trackTitle),
 													OleHelper.MakeInParam("@Excerpt", trackExcerpt),
 													OleHelper.MakeInParam("@PostIp", Request.UserHostAddress)
@@ -61,7 +61,7 @@ public partial class TrackBack : System.Web.UI.Page
 				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr, prmTrackBack);
 
 				sqlStr = "UPDATE mBlog_Article SET TrackBackCount=TrackBackCount+1 WHERE ArticleId=@ArticleId";
-				OleDbParameter prm = OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]);
+				OleDbParameter prm = OleHelper.MakeInParam("@ArticleId", TrackBackData("id"));
 				OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr, prm);
 
 				sqlStr = "UPDATE mBlog_Count SET TrackBackCount=TrackBackCount+1";
@@ -69,6 +69,14 @@ public partial class TrackBack : System.Web.UI.Page
 				this.WriteTrackBackXml();
 			}
 		}
+	}
+
+	/// <summary>
+	/// 通告数据：按标准以表单提交，也可以在地址中
+	/// </summary>
+	private string TrackBackData(string name)
+	{
+		return Request.Form[name] ?? Request.QueryString[name];
 	}
 
 	protected void WriteTrackBackXml(string errorMessgae)
