@@ -1,13 +1,13 @@
 #!/bin/sh
 # Builds mBlog and serves it on http://127.0.0.1:<port>/ until stopped (Ctrl-C):
 #   ./start.sh [port] [webroot]
-# port defaults to 8080, webroot to 002_WebSite/src/mBlog.Web. The database App_Data/mBlog.db is
+# port defaults to 8080, webroot to mBlog.Web. The database App_Data/mBlog.db is
 # created from App_Data/mBlog.sql where none exists yet. nginx answers on <port> and hands .aspx
 # pages to fastcgi-mono-server4 on <port>+1.
 set -e
 cd "$(dirname "$0")"
 PORT=${1:-8080}
-ROOT=$(realpath "${2:-002_WebSite/src/mBlog.Web}")
+ROOT=$(realpath "${2:-mBlog.Web}")
 dotnet build mBlog.csproj -nologo -v q -o "$ROOT/bin"
 [ -f "$ROOT/App_Data/mBlog.db" ] || sqlite3 "$ROOT/App_Data/mBlog.db" < "$ROOT/App_Data/mBlog.sql"
 

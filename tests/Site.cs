@@ -23,7 +23,7 @@ public class Site : IDisposable
 
     public Site()
     {
-        Copy(Path.Combine(Repo, "002_WebSite/src/mBlog.Web"), Root, Root);
+        Copy(Path.Combine(Repo, "mBlog.Web"), Root, Root);
         int port = FreePort();
         Url = "http://127.0.0.1:" + port + "/";
         server = Process.Start(new ProcessStartInfo(Path.Combine(Repo, "start.sh"), port + " " + Root)
