@@ -11,7 +11,7 @@ namespace mBlog.Class
         private string SavePath;
         private string SaveFile;
         private string Error;
-        private string FileExtesion;
+        private string FileExtension;
 
         /// <summary>
         /// 实例化处理类
@@ -88,16 +88,16 @@ namespace mBlog.Class
                 }
                 //文件的扩展名
                 string fileName = Path.GetFileName(file.PostedFile.FileName);
-                FileExtesion = Path.GetExtension(fileName);
+                FileExtension = Path.GetExtension(fileName);
 
-                if (!CheckFileExt(FileExtesion.ToLower()))
+                if (!CheckFileExt(FileExtension.ToLower()))
                 {
-                    Error = "文件类型" + FileExtesion + "不允许！";
+                    Error = "文件类型" + FileExtension + "不允许！";
                     return false;
                 }
                 else
                 {
-                    string saveFile = MakeFileName(FileExtesion, fileName);
+                    string saveFile = MakeFileName(FileExtension, fileName);
                     if (File.Exists(saveFile))
                     {
                         Error = "文件已存在！";

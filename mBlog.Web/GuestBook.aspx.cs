@@ -44,8 +44,8 @@ public partial class GuestBook : System.Web.UI.Page
         int iRecord = 1;
         int iPageSize = 12; // 每页显示数量
         int iCurrentPage = 1;
-        StringBuilder sbGuestFor = new StringBuilder();
-        string sIsMemberId;
+        StringBuilder sbGuestBook = new StringBuilder();
+        string sIsMember;
         if (Request.QueryString["page"] != null)
         {
             iCurrentPage = int.Parse(Request.QueryString["page"]);
@@ -55,9 +55,9 @@ public partial class GuestBook : System.Web.UI.Page
         int recordCount = ds.Tables[0].Rows.Count;
         if (recordCount == 0)
         {
-            sbGuestFor.Append("<ul>\r\n");
-            sbGuestFor.Append("    <li>暂无留言！</li>\r\n");
-            sbGuestFor.Append("</ul>\r\n");
+            sbGuestBook.Append("<ul>\r\n");
+            sbGuestBook.Append("    <li>暂无留言！</li>\r\n");
+            sbGuestBook.Append("</ul>\r\n");
         }
         else
         {
@@ -65,41 +65,41 @@ public partial class GuestBook : System.Web.UI.Page
             {
                 if (iRecord > iPageSize * (iCurrentPage - 1) && iRecord <= iPageSize * iCurrentPage)
                 {
-                    string sIsMemberName="";
+                    string sGuestBookInfo="";
                     if (row["MemberId"].ToString() != "0")
                     {
-                        sIsMemberId = "会员";
+                        sIsMember = "会员";
                     }
                     else
                     {
-                        sIsMemberId = "游客";
+                        sIsMember = "游客";
                     }
                     if (row["Url"].ToString()!=null && row["Url"].ToString().Length>0)
                     {
-                        sIsMemberName = " | <a href=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\">网址</a>";
+                        sGuestBookInfo = " | <a href=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\" target=\"_blank\" title=\"" + Server.HtmlEncode(row["Url"].ToString()) + "\">网址</a>";
                     }
                     if (row["Email"].ToString() != null && row["Email"].ToString().Length > 0)
                     {
-                        sIsMemberName = sIsMemberName + " | <a href=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\" target=\"_blank\" title=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\">邮箱</a>";
+                        sGuestBookInfo = sGuestBookInfo + " | <a href=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\" target=\"_blank\" title=\"mailto:" + Server.HtmlEncode(row["Email"].ToString()) + "\">邮箱</a>";
                     }
                     if (row["QQ"].ToString() != "0")
                     {
-                        sIsMemberName = sIsMemberName + " | <span style=\"cursor:pointer;\" title=\"" + Server.HtmlEncode(row["QQ"].ToString()) + "\">ＱＱ</span>";
+                        sGuestBookInfo = sGuestBookInfo + " | <span style=\"cursor:pointer;\" title=\"" + Server.HtmlEncode(row["QQ"].ToString()) + "\">ＱＱ</span>";
                     }
 
                     StringBuilder sb = new StringBuilder(IO.ReadFile(mblog.TemplateFolderPath + "GuestBookView.html"));
                     sb.Replace("<#MBLOG_GUESTBOOK@MEMBERNAME#>", Server.HtmlEncode(row["MemberName"].ToString()));
-                    sb.Replace("<#MBLOG_GUESTBOOK@ISMEMBER#>", sIsMemberId);
-                    sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKINFO#>", sIsMemberName);
+                    sb.Replace("<#MBLOG_GUESTBOOK@ISMEMBER#>", sIsMember);
+                    sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKINFO#>", sGuestBookInfo);
                     sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKID#>", row["GuestBookId"].ToString());
                     sb.Replace("<#MBLOG_GUESTBOOK@GUESTBOOKCONTENT#>", mblog.UBBEncode(row["GuestBookContent"].ToString()));
                     sb.Replace("<#MBLOG_GUESTBOOK@POSTTIME#>", row["PostTime"].ToString());
-                    sbGuestFor.Append(sb);
+                    sbGuestBook.Append(sb);
                 }
                 iRecord++;
             }
         }
         PageBar = Pager.LoadPageBar(iCurrentPage, iPageSize, recordCount, Request.Url.ToString());
-        return sbGuestFor.ToString();
+        return sbGuestBook.ToString();
     }
 }

@@ -41,21 +41,21 @@ public partial class Install : System.Web.UI.Page
         step2.Visible = false;
         step3.Visible = true;
         //检查用户是否重名
-        string getid = "SELECT COUNT(0) FROM mBlog_Member WHERE MemberName=@MemberName";
-        OleDbParameter checkid = OleHelper.MakeInParam("@MemberName",membername.Value.Trim());
-        if (OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, getid, checkid).ToString() != "0")
+        string sql = "SELECT COUNT(0) FROM mBlog_Member WHERE MemberName=@MemberName";
+        OleDbParameter param = OleHelper.MakeInParam("@MemberName",membername.Value.Trim());
+        if (OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, sql, param).ToString() != "0")
         {
             Response.Write(Js.Alert("此帐号已存在，请重新输入。", "history.back(1);"));
             Response.End();
         }
         else
         {
-            getid = "INSERT INTO mBlog_Member(MemberName,[Password],IsMaster) VALUES(@MemberName,@Password,True)";
-            OleDbParameter[] insert = new OleDbParameter[]{
+            sql = "INSERT INTO mBlog_Member(MemberName,[Password],IsMaster) VALUES(@MemberName,@Password,True)";
+            OleDbParameter[] parms = new OleDbParameter[]{
                 OleHelper.MakeInParam("@MemberName",membername.Value.Trim()),
                 OleHelper.MakeInParam("@Password",FormsAuthentication.HashPasswordForStoringInConfigFile(password.Value.Trim(), "MD5").ToLower())
             };
-            OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, getid, insert);
+            OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sql, parms);
             mBlog.Class.Session.Set("Install", "True");
         }
         webconfig.Value = IO.ReadFile(HttpContext.Current.Server.MapPath("~/web.config"));

@@ -78,8 +78,8 @@ public partial class Post : System.Web.UI.Page
             // @CommentContent,@ArticleId,@MemberId,@MemberName,@Url,@Email,@QQ,@PostIp
             mBlog.Data.OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, SQLString, parameters);
 
-            SQLString = "UPDATE mBlog_Article SET CommentCount=CommentCount+1 WHERE ArticleId=@AricleId";
-            // @AricleId
+            SQLString = "UPDATE mBlog_Article SET CommentCount=CommentCount+1 WHERE ArticleId=@ArticleId";
+            // @ArticleId
             mBlog.Data.OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, SQLString,mBlog.Data.OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"].Trim()));
 
             SQLString = "UPDATE mBlog_Count SET CommentCount=CommentCount+1";

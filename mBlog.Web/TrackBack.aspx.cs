@@ -79,13 +79,13 @@ public partial class TrackBack : System.Web.UI.Page
 		return Request.Form[name] ?? Request.QueryString[name];
 	}
 
-	protected void WriteTrackBackXml(string errorMessgae)
+	protected void WriteTrackBackXml(string errorMessage)
 	{
 		Response.ContentType = "text/xml";
 		Response.Write("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n");
 		Response.Write("<response>\n");
 		Response.Write("<error>1</error>\n");
-		Response.Write("<message>" + errorMessgae + "</message>\n");
+		Response.Write("<message>" + errorMessage + "</message>\n");
 		Response.Write("</response>");
 		Response.End();
 	}

@@ -89,13 +89,13 @@ public partial class Admin_AdminCount : System.Web.UI.Page
 		foreach (DataRow dr in ds.Tables[0].Rows)
 		{
 			strSql = "SELECT COUNT(*) FROM mBlog_Comment WHERE ArticleId=@ArticleId";
-			OleDbParameter param1 = OleHelper.MakeInParam("@CategoryId", dr["ArticleId"].ToString());
+			OleDbParameter param1 = OleHelper.MakeInParam("@ArticleId", dr["ArticleId"].ToString());
 			CommentCount = OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, strSql, param1).ToString();
 			strSql = "SELECT COUNT(*) FROM mBlog_TrackBack WHERE ArticleId=@ArticleId";
 			TrackBackCount = OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, strSql, param1).ToString();
 			strSql = "UPDATE mBlog_Article SET CommentCount=@CommentCount,TrackBackCount=@TrackBackCount WHERE ArticleId=@ArticleId";
 			OleDbParameter[] param2 = new OleDbParameter[]{
-			OleHelper.MakeInParam("@ArticleCount",CommentCount),
+			OleHelper.MakeInParam("@CommentCount",CommentCount),
 			OleHelper.MakeInParam("@TrackBackCount",TrackBackCount),
 			OleHelper.MakeInParam("@ArticleId",dr["ArticleId"].ToString())
 			};

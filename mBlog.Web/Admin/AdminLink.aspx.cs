@@ -50,11 +50,11 @@ public partial class Admin_AdminLink : System.Web.UI.Page
     }
     protected string ShowLinkList()
     {
-        int LinkId = 1;
+        int i = 1;
         int PageSize = 12;
-        int PageId = 1;
+        int PageNumber = 1;
         StringBuilder Builder = new StringBuilder();
-        if (Request.QueryString["page"] != null) { PageId = int.Parse(Request.QueryString["page"]); }
+        if (Request.QueryString["page"] != null) { PageNumber = int.Parse(Request.QueryString["page"]); }
         string strSql = "SELECT LinkId,WebName,Url,IsLogo,PostTime FROM mBlog_Link ORDER BY IsLogo,PostTime DESC";
         DataSet ds = OleHelper.ExecuteDataSet(mblog.ConnStr, CommandType.Text, strSql);
         int LinkCount = ds.Tables[0].Rows.Count;
@@ -66,12 +66,12 @@ public partial class Admin_AdminLink : System.Web.UI.Page
             Builder.Append("   <li class=\"posttime\">0000-00-00 00:00:00</li>\r\n");
             Builder.Append("   <li class=\"operate\">[－－] [－－]</li>\r\n");
             Builder.Append("</ul>\r\n");
-            PageBar = Pager.LoadPageBar(PageId, PageSize, LinkCount, Request.Url.ToString());
+            PageBar = Pager.LoadPageBar(PageNumber, PageSize, LinkCount, Request.Url.ToString());
             return Builder.ToString();
         }
         foreach (DataRow Row in ds.Tables[0].Rows)
         {
-            if (LinkId > (PageSize * (PageId - 1)) && LinkId <= PageSize * PageId)
+            if (i > (PageSize * (PageNumber - 1)) && i <= PageSize * PageNumber)
             {
                 Builder.Append("<ul class=\"list\">\r\n");
                 Builder.Append("   <li class=\"webname\"><a href=\"" + Server.HtmlEncode(Row["Url"].ToString()) + "\" target=\"_blank\">" + Server.HtmlEncode(Row["WebName"].ToString()) + "</a></li>\r\n");
@@ -80,9 +80,9 @@ public partial class Admin_AdminLink : System.Web.UI.Page
                 Builder.Append("   <li class=\"operate\">[<a href=\"?action=edit&id=" + Row["LinkId"].ToString() + "\">修改</a>] [<a href=\"?action=del&id=" + Row["LinkId"].ToString() + "\">删除</a>]</li>\r\n");
                 Builder.Append("</ul>\r\n");
             }
-            LinkId++;
+            i++;
         }
-        PageBar = Pager.LoadPageBar(PageId, PageSize, LinkCount, Request.Url.ToString());
+        PageBar = Pager.LoadPageBar(PageNumber, PageSize, LinkCount, Request.Url.ToString());
         return Builder.ToString();
     }
     protected void del_ServerClick(object sender, EventArgs e)
