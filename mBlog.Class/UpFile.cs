@@ -21,8 +21,7 @@ namespace mBlog.Class
         /// <param name="savePath">文件保存相对路径</param>
         public UpFile(string allFileType, double fileLength, string savePath)
         {
-            char[] Separator = new char[] { '|' };
-            AllowFileType = allFileType.Split(Separator);
+            AllowFileType = allFileType.Split('|');
             FileLength = fileLength * 1024;
             SavePath = savePath;
         }

@@ -129,7 +129,7 @@ public class mblog
         int nDate = 1;
 
         DateTime firstDateOfMonth = today.AddDays(-day + 1);
-        int firstWeekOfMonth = int.Parse(firstDateOfMonth.DayOfWeek.ToString("d"));
+        int firstWeekOfMonth = (int)firstDateOfMonth.DayOfWeek;
 
         int lastMonthYear = year;
         int lastMonthMonth = month - 1;

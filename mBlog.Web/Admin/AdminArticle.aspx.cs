@@ -121,7 +121,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 		if (ArticleContent.Length > mblog.ExcerptSize)
 		{
 			ArticleExcerpt = Str.ClearHTMLCode(ArticleContent); //清除HTML代码(摘录相关代码保留)
-			ArticleExcerpt = Str.CutString(ArticleExcerpt, mblog.ExcerptSize); ;
+			ArticleExcerpt = Str.CutString(ArticleExcerpt, mblog.ExcerptSize);
 			ArticleExcerpt = Regex.Replace(ArticleExcerpt, "\n", "<br />");
 		}
 
@@ -239,12 +239,12 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 		DataSet ds = OleHelper.ExecuteDataSet(mblog.ConnStr, CommandType.Text, strSql, oparam);
 		foreach (DataRow dr in ds.Tables[0].Rows)
 		{
-			articletitle.Value = Server.HtmlDecode(dr["ArticleTitle"].ToString()); ;
+			articletitle.Value = Server.HtmlDecode(dr["ArticleTitle"].ToString());
 			articlecontent.Value = dr["ArticleContent"].ToString();
 			if (dr["Tags"].ToString().Length > 0)
 			{
 				string strTag = null;
-				string[] ListTagID = dr["Tags"].ToString().Split(char.Parse(","));
+				string[] ListTagID = dr["Tags"].ToString().Split(',');
 				for (int i = 0; i < ListTagID.Length; i++)
 				{
 					strSql = "SELECT TagName FROM mBlog_Tag WHERE TagId=@TagId";
@@ -272,16 +272,15 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 			//本日志的地址：修改时为所改日志，添加时为最新添加的日志
 			string strSql = Request.QueryString["id"] == null ? "SELECT TOP 1 Url FROM mBlog_Article ORDER BY ArticleId DESC" : "SELECT Url FROM mBlog_Article WHERE ArticleId=@ArticleId";
 			string articleUrl = Request.Url.GetLeftPart(UriPartial.Authority) + "/" + mblog.BlogFolder + mblog.HtmlFolder + OleHelper.ExecuteScalar(mblog.ConnStr, CommandType.Text, strSql, OleHelper.MakeInParam("@ArticleId", Request.QueryString["id"]));
-			string postStr = null;
 			//开始拼装POST数据
-			postStr = "blog_name=" + Server.UrlEncode(mblog.BlogName);
+			string postStr = "blog_name=" + Server.UrlEncode(mblog.BlogName);
 			postStr += "&url=" + Server.UrlEncode(articleUrl);
 			postStr += "&title=" + Server.UrlEncode(title);
 			postStr += "&excerpt=" + Server.UrlEncode(excerpt);
 			//转换编码
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(postStr);
 
-			System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(remoteUrl);
+			System.Net.WebRequest request = System.Net.WebRequest.Create(remoteUrl);
 
 			request.Method = "POST";
 			request.ContentType = "application/x-www-form-urlencoded";
@@ -316,7 +315,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 
 			OleDbParameter param;
 			ArrayList addedTags = new ArrayList();
-			string[] arrTags = tags.Split(char.Parse(","));
+			string[] arrTags = tags.Split(',');
 			foreach (string item in arrTags)
 			{
 				//跳过重复、空及过长的TAG
@@ -358,7 +357,7 @@ public partial class Admin_AdminArticle : System.Web.UI.Page
 		DataSet ds = OleHelper.ExecuteDataSet(mblog.ConnStr, CommandType.Text, StrSql);
 		foreach (DataRow dr in ds.Tables[0].Rows)
 		{
-			url = dr["PostTime"].ToString().Split(char.Parse(" "))[0].Replace("-", "/") + "/" + dr["ArticleId"].ToString() + mblog.HtmlName;
+			url = dr["PostTime"].ToString().Split(' ')[0].Replace("-", "/") + "/" + dr["ArticleId"].ToString() + mblog.HtmlName;
 			StrSql = "UPDATE mBlog_Article SET Url=@Url WHERE ArticleId=@ArticleId";
 			OleDbParameter[] param = {
 										OleHelper.MakeInParam("@Url",url),

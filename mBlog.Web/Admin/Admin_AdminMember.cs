@@ -148,7 +148,7 @@ public partial class Admin_AdminMember : System.Web.UI.Page
 									    OleHelper.MakeInParam("@Url", url.Value.Trim()),
 									    OleHelper.MakeInParam("@Email", email.Value.Trim()),
 									    OleHelper.MakeInParam("@QQ", qq.Value.Trim()),
-									    OleHelper.MakeInParam("@IsMaster",Boolean.Parse(ismaster.Checked.ToString())),
+									    OleHelper.MakeInParam("@IsMaster",ismaster.Checked),
 									    OleHelper.MakeInParam("@MemberId", Request.QueryString["id"])
 								    };
         OleHelper.ExecuteNonQuery(mblog.ConnStr, CommandType.Text, sqlStr, prams);
